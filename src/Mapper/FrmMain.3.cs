@@ -10,6 +10,7 @@ using NPOI.HSSF.Util;
 using NPOI.POIFS.FileSystem;
 using NPOI.SS.UserModel;
 using NPOI.SS.Util;
+using BorderStyle = System.Windows.Forms.BorderStyle;
 
 namespace Mapper
 {

@@ -5,10 +5,7 @@ using NPOI.SS.UserModel;
 using System.Data;
 using System.Drawing;
 using VelveDex;
-using FieldValidation;
-using Configuratore;
-using AusiliarieGenerali;
-using Convertitore;
+using BorderStyle = System.Windows.Forms.BorderStyle;
 
 namespace Mapper
 {

@@ -13,12 +13,6 @@ namespace Mapper
 {
     public partial class FrmMain : Form
     {
-        public static bool _bModificato = false;
-        public static bool _bForzaSalvataggio = false;
-        public static bool _bBilancio = false;
-        private static DataTable _dtSheetName = new DataTable();
-        private static DataTable _dtRegoleCampi = new DataTable();
-
         private void cmbTipoFattura_SelectedIndexChanged(System.Object sender, System.EventArgs e)
         {
             try
