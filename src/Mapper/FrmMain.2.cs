@@ -9,6 +9,7 @@ using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using NPOI.HSSF.UserModel;
 using VelveDex;
+using BorderStyle = System.Windows.Forms.BorderStyle;
 
 namespace Mapper
 {
@@ -18,6 +19,12 @@ namespace Mapper
 		private const string FATTURE = "fattura";
 		private const Int32 COL_NOME_FOGLIO_FATTURE = 10;
 		private const Int32 COL_PRIMO_ULTIMO = 11;
+		private const Int32 COL_NOME_FOGLIO_CLIENTI = 12;
+		private const Int32 COL_MAX_WIDTH_DATAGRIDVIEW = 300;
+		private const string ECONTI = "econti";
+		private const string RAGGIVA = "raggiva";
+		private const string BILANCIO = "bilancio";
+		private const string MODELLO770 = "modello770";
 		#endregion
 
 		#region variabili di istanza
@@ -37,6 +44,26 @@ namespace Mapper
 		public static Boolean _bBilancio;
 		private static DataTable _dtSheetName;
 		private static DataTable _dtRegoleCampi;
+		public static IWorkbook _wbModello770;
+		public static Int32 _nNumeroRigheIntestazione;
+		public static Boolean _bPrimaRigaIntestazioni;
+		public static Boolean _bSplitCodiceDescrizioneConto;
+		public static Boolean _bInversioneSegnoDareAvere;
+		public static string _sNomeFoglioDatiBilancio;
+		public static string _sNomeFoglioDatiModello770;
+		private string _sTipoOperazione;
+		private string _sPathFileXMLFepa;
+		private string _sTipoFattura;
+		private string _sNomeFoglioDatiFatture;
+		private string _sNomeFoglioDatiClienti;
+		private object valueFromMouseDown;
+		private Rectangle dragBoxFromMouseDown;
+		private DataGridView _TmpGridSelezionata;
+		private ComboBox cmbTipoFattura;
+		private TabPage _TabPageDatiCliente;
+		private TabPage _TabPageDatiFornitore;
+		private TabPage _TabPageAssociazioneCliente;
+		private TabPage _TabPageAssociazioneFornitore;
 		#endregion
 
 		private void btnRegola_Click(Object sender, EventArgs e)

@@ -10,6 +10,43 @@ namespace Mapper
 {
     public partial class FrmMain : Form
     {
+        public FrmMain()
+        {
+            InitializeComponent();
+            InitializeDataGridView();
+        }
+
+        public void SetPathFileDaMappare(string sPathFileExcel)
+        {
+            _sPathFileExcel = sPathFileExcel;
+        }
+
+        public void SetPathFileXMLFepa(string sPathFileXMLFepa)
+        {
+            _sPathFileXMLFepa = sPathFileXMLFepa;
+        }
+
+        public void SetTipoOperazione(string sTipoOperazione)
+        {
+            _sTipoOperazione = sTipoOperazione;
+        }
+
+        public void SetContenutoFile(string sContenutoFile)
+        {
+            _sContenutoFile = sContenutoFile;
+        }
+
+        /// <summary>
+        /// The same log is handed to the static helpers, whose catch blocks write to it.
+        /// </summary>
+        public void SetLog(VelveDex.Log registratore)
+        {
+            _Registratore = registratore;
+            Function.SetLog(registratore);
+            Bilancio.SetLog(registratore);
+            Modello770.SetLog(registratore);
+        }
+
         /// <summary>
         /// Loads the spreadsheet and the target structure according to _sContenutoFile (FATTURE,
         /// ECONTI, RAGGIVA, BILANCIO, MODELLO770) and _sTipoOperazione ("M", "N" or "V"). Any
@@ -471,15 +508,11 @@ namespace Mapper
                 dataGridViewExcel.AllowUserToResizeRows = false;
                 dataGridViewExcel.RowHeadersWidthSizeMode = DataGridViewRowHeadersWidthSizeMode.DisableResizing;
 
-                // The font is disposed right after it is assigned. The cell style keeps a
-                // reference to a disposed Font.
-                using (Font displayfont = new Font(
+                // The cell style keeps this Font, so it is not disposed here.
+                dataGridViewExcel.DefaultCellStyle.Font = new Font(
                     dataGridViewExcel.DefaultCellStyle.Font.FontFamily,
                     10,
-                    FontStyle.Regular))
-                {
-                    dataGridViewExcel.DefaultCellStyle.Font = displayfont;
-                }
+                    FontStyle.Regular);
                 dataGridViewExcel.RowHeadersDefaultCellStyle.SelectionBackColor = Color.Empty;
                 dataGridViewExcel.ColumnHeadersDefaultCellStyle.ForeColor = Color.White;
                 dataGridViewExcel.ColumnHeadersDefaultCellStyle.BackColor = Color.Black;
@@ -517,6 +550,9 @@ namespace Mapper
         {
             try
             {
+                // Mono sizes AllCells columns before the bound values are in; sizing them again
+                // here changes nothing on Windows.
+                dataGridViewExcel.AutoResizeColumns();
                 foreach (DataGridViewColumn c in dataGridViewExcel.Columns)
                 {
                     c.SortMode = DataGridViewColumnSortMode.NotSortable;
@@ -543,6 +579,7 @@ namespace Mapper
         {
             try
             {
+                ((System.Windows.Forms.DataGridView)sender).AutoResizeColumns();
                 foreach (DataGridViewColumn c in ((System.Windows.Forms.DataGridView)sender).Columns)
                 {
                     c.SortMode = DataGridViewColumnSortMode.NotSortable;

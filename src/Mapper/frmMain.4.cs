@@ -10,6 +10,7 @@ using NPOI.HSSF.Util;
 using NPOI.XSSF.Util;
 using NPOI.SS.Util;
 using VelveDex;
+using BorderStyle = System.Windows.Forms.BorderStyle;
 
 
 namespace Mapper
@@ -196,10 +197,7 @@ namespace Mapper
                         //-------------------
                         //font personalizzato
                         //-------------------
-                        using (Font ft = new Font(tmpDataGrid.DefaultCellStyle.Font.FontFamily, 10, FontStyle.Regular))
-                        {
-                            tmpDataGrid.DefaultCellStyle.Font = ft;
-                        }
+                        tmpDataGrid.DefaultCellStyle.Font = new Font(tmpDataGrid.DefaultCellStyle.Font.FontFamily, 10, FontStyle.Regular);
 
                         tmpDataGrid.RowHeadersDefaultCellStyle.SelectionBackColor = System.Drawing.Color.Empty;
                         tmpDataGrid.ColumnHeadersDefaultCellStyle.ForeColor = System.Drawing.Color.White;
