@@ -64,7 +64,9 @@ namespace VelveDex
         {
             string path = string.Empty;
 
-            String drive = Path.GetPathRoot(Environment.SystemDirectory);
+            // Mono on Linux has no system directory (an empty string, which GetPathRoot refuses):
+            // there the temporary folder stands in for the system drive.
+            String drive = Environment.SystemDirectory.Equals("") ? Path.GetTempPath() : Path.GetPathRoot(Environment.SystemDirectory);
 
             Boolean bVistaWin7Canonical = false;
             OperatingSystem osInfo = Environment.OSVersion;
