@@ -482,6 +482,7 @@ namespace Mapper
                                 srw.Flush();
                                 srw.Close();
                                 _bModificato = false;
+                                bCheck = true;
                             }
                         }
                     }

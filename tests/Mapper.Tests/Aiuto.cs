@@ -84,6 +84,14 @@ namespace Mapper.Tests
             return Campo<TabControl>(frm, "tabCtrlStruttura").TabPages[sNome];
         }
 
+        /// <summary>Brings the tab to the front, as a click on it does, so its controls show.</summary>
+        public static TabPage Mostra(FrmMain frm, string sNome)
+        {
+            Campo<TabControl>(frm, "tabCtrlStruttura").SelectedTab = Tab(frm, sNome);
+            Application.DoEvents();
+            return Tab(frm, sNome);
+        }
+
         public static T Ctrl<T>(Control contenitore, string sNome) where T : Control
         {
             return (T)contenitore.Controls.Find(sNome, true)[0];
