@@ -76,7 +76,7 @@ namespace Mapper
             MaximizeBox = false;
             MinimizeBox = false;
             ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
+            StartPosition = FormStartPosition.CenterScreen;
             Text = "Regola campo";
             Load += new EventHandler(FrmRegola_Load);
         }
