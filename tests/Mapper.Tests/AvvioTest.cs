@@ -24,7 +24,7 @@ namespace Mapper.Tests
                 Assert.Equal(-1, Main("a.xlsx", "b.txt"));
                 Assert.StartsWith("Formato Mapper.exe", dialoghi.Messaggi.Single());
 
-                Assert.Equal(-1, Main(Path.Combine(sCartella, "manca.xlsx"), Aiuto.Esempio(sCartella, "fattura.txt"), "N"));
+                Assert.Equal(-1, Main(Path.Combine(sCartella, "manca.xlsx"), Aiuto.Esempio(sCartella, "struttura_fattura.txt"), "N"));
                 Assert.Single(dialoghi.Messaggi);
             }
         }
@@ -45,7 +45,7 @@ namespace Mapper.Tests
         public void IlCaricamentoMostraIlFoglioEITabDellaStruttura()
         {
             string sCartella = Aiuto.Cartella();
-            FrmMain frm = Aiuto.Apri(Aiuto.Esempio(sCartella, "fatture.xlsx"), Aiuto.Esempio(sCartella, "fattura.txt"), "n", "fattura");
+            FrmMain frm = Aiuto.Apri(Aiuto.Esempio(sCartella, "fatture.xlsx"), Aiuto.Esempio(sCartella, "struttura_fattura.txt"), "n", "fattura");
 
             Assert.NotNull(FrmMain._wb);
             DataTable dati = (DataTable)Aiuto.Griglia(frm).DataSource;

@@ -16,12 +16,12 @@ namespace Mapper.Tests
         public FattureTest()
         {
             Aiuto.Esempio(_sCartella, "fatture.xlsx");
-            Aiuto.Esempio(_sCartella, "fattura.txt");
+            Aiuto.Esempio(_sCartella, "struttura_fattura.txt");
         }
 
         FrmMain Apri(string sOperazione)
         {
-            return Aiuto.Apri(Excel, Path.Combine(_sCartella, "fattura.txt"), sOperazione, "fattura");
+            return Aiuto.Apri(Excel, Path.Combine(_sCartella, "struttura_fattura.txt"), sOperazione, "fattura");
         }
 
         static TextBox Campo(FrmMain frm, string sTab, int nCampo)

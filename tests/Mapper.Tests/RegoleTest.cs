@@ -14,7 +14,7 @@ namespace Mapper.Tests
         {
             string sCartella = Aiuto.Cartella();
             string sExcel = Aiuto.Esempio(sCartella, "fatture.xlsx");
-            string sStruttura = Aiuto.Esempio(sCartella, "fattura.txt");
+            string sStruttura = Aiuto.Esempio(sCartella, "struttura_fattura.txt");
             string[] letta = null;
             Action<Form> regola = f =>
             {
