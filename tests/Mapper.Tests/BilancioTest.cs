@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Mapper.Tests
+{
+    public class BilancioTest
+    {
+        readonly string _sCartella = Aiuto.Cartella();
+        string Excel { get { return Path.Combine(_sCartella, "bilancio.xlsx"); } }
+
+        public BilancioTest()
+        {
+            Aiuto.Esempio(_sCartella, "bilancio.xlsx");
+            Aiuto.Esempio(_sCartella, "struttura_bilancio.txt");
+        }
+
+        FrmMain Apri(string sOperazione)
+        {
+            return Aiuto.Apri(Excel, Path.Combine(_sCartella, "struttura_bilancio.txt"), sOperazione, "bilancio");
+        }
+
+        static TextBox Campo(FrmMain frm, string sNome)
+        {
+            return Aiuto.Ctrl<TextBox>(Aiuto.Tab(frm, "Bilancio"), "txtcampostruttura" + sNome);
+        }
+
+        [Fact]
+        public void BilancioNuovoConRegolaModificatoEVisualizzato()
+        {
+            string[] colonne = null;
+            Action<Form> regola = f =>
+            {
+                ComboBox cmb = Aiuto.Campo<ComboBox>(f, "cmbColonnaRegola");
+                colonne = cmb.Items.Cast<object>().Select(o => o.ToString()).ToArray();
+                cmb.SelectedIndex = 1;
+                Aiuto.Campo<TextBox>(f, "txtValore1").Text = "Cassa contanti";
+                Aiuto.Chiama(f, "btnSalva_Click", null, EventArgs.Empty);
+            };
+            using (Dialoghi dialoghi = new Dialoghi(null, regola))
+            {
+                FrmMain frm = Apri("n");
+                TabPage tab = Aiuto.Mostra(frm, "Bilancio");
+                Assert.Equal("1", Aiuto.Ctrl<TextBox>(tab, "txtNumeroRigheIntestazione").Text);
+                Aiuto.Trascina(frm, 0, Campo(frm, "20"));
+                Aiuto.Trascina(frm, 2, Campo(frm, "32"));
+                Aiuto.Ctrl<CheckBox>(tab, "chkSplitCodiceConto").Checked = true;
+                Button btnRegola = Aiuto.Ctrl<Button>(tab, "btnregola32");
+                Assert.True(btnRegola.Visible);
+                Aiuto.Chiama(frm, "btnRegola_Click", btnRegola, EventArgs.Empty);
+                Assert.Equal(new[] { "A", "B", "C" }, colonne);
+                Aiuto.Chiama(frm, "toolStripBtnSalva_Click", null, EventArgs.Empty);
+                Assert.Equal(new[] { "Salvataggio terminato." }, dialoghi.Messaggi);
+                frm.Dispose();
+
+                Assert.Equal("salvato", File.ReadAllText(Path.Combine(_sCartella, "bilancio.txt")).Trim());
+                List<string[]> regole = Aiuto.Leggi(Excel, "Rules");
+                Assert.Equal(8, regole[0].Length);
+                Assert.Equal(new[] { "No", "1", "Si", "No" }, regole[1].Skip(4).ToArray());
+                Assert.Contains(regole, r => r.Take(4).SequenceEqual(new[] { "2", "C", "Bilancio.ImportoSaldoFinale", "Bilancio 2023" }));
+                Assert.Equal(new[] { "Saldo finale", "Bilancio.ImportoSaldoFinale", "B", "1", "=", "Cassa contanti", "", "", "" }, Aiuto.Leggi(Excel, "FieldRules")[1]);
+
+                frm = Apri("m");
+                tab = Aiuto.Mostra(frm, "Bilancio");
+                Assert.Equal("A", Campo(frm, "20").Text);
+                Assert.Equal("C", Campo(frm, "32").Text);
+                Assert.True(Aiuto.Ctrl<CheckBox>(tab, "chkSplitCodiceConto").Checked);
+                Assert.False(Aiuto.Ctrl<CheckBox>(tab, "chkInversioneSegnoDareAvere").Checked);
+                Assert.EndsWith("|presente", Aiuto.Ctrl<Button>(tab, "btnregola32").Tag.ToString());
+                Assert.True(Aiuto.Ctrl<Button>(tab, "btnregola32").Visible);
+
+                Aiuto.Ctrl<ComboBox>(tab, "cmbSelFoglioBilancio").Text = "Note";
+                Assert.Equal("Note", ((DataTable)Aiuto.Griglia(frm).DataSource).TableName);
+                Assert.Equal("Note", Aiuto.Campo<Label>(frm, "lblStrutturaOrigine").Text);
+                frm.Dispose();
+
+                frm = Apri("v");
+                Assert.Equal("C", Campo(frm, "32").Text);
+                Assert.False(Aiuto.Griglia(frm).Enabled);
+                Assert.False(Aiuto.Campo<ToolStripButton>(frm, "toolStripBtnSalva").Visible);
+                frm.Dispose();
+            }
+        }
+
+        [Fact]
+        public void BilancioSenzaSaldoFinaleNonSalva()
+        {
+            using (Dialoghi dialoghi = new Dialoghi())
+            {
+                FrmMain frm = Apri("n");
+                Aiuto.Trascina(frm, 1, Campo(frm, "21"));
+                Aiuto.Chiama(frm, "toolStripBtnSalva_Click", null, EventArgs.Empty);
+                Assert.Contains("Occorre mappare l'Importo saldo finale.", dialoghi.Messaggi.Single());
+                Assert.Null(Aiuto.Leggi(Excel, "Rules"));
+                frm.Dispose();
+            }
+        }
+    }
+}
