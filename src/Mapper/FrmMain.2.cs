@@ -816,9 +816,9 @@ namespace Mapper
 				// Modifica del foglio di configurazione
 				Modello770.ScriviFoglioParametriModello770(Modello770.PreparaDatiDaSalvareModello770(tabCtrlStruttura), _wb);
 
-				// The workbook is written to a separate file with a ".NEW" suffix, not over the
-				// path passed in.
-				sFileName += ".NEW";
+				// The workbook is written to a separate file with the ".new" suffix that
+				// RinominaMappatura770 copies over the path passed in.
+				sFileName += ".new";
 
 					_Registratore.Write("SalvaModello770 Scrivo il workbook sul file " + sFileName);
 					using (var fs = new FileStream(sFileName, FileMode.OpenOrCreate, FileAccess.ReadWrite))

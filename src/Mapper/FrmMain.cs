@@ -421,8 +421,8 @@ namespace Mapper
                     {
                         dtRegole = new DataTable();
                         dtRegole = Function.LeggiFoglioExcelRegoleModello770(_sPathFileExcel, _wb);
-                        // For MODELLO770 "M", the rules are read but the sheet is still the first
-                        // sheet in the workbook. In "V" nomefoglio stays empty.
+                        // For MODELLO770 "M" and "V", the rules are read but the sheet is still the
+                        // first sheet in the workbook.
                         nomefoglio = _dtSheetName.Rows[0].ItemArray[0].ToString();
                     }
                     else if (this._sTipoOperazione.ToUpper().Equals("N")) // caso nuova struttura su foglio excel senza regole
@@ -433,6 +433,7 @@ namespace Mapper
                     {
                         dtRegole = new DataTable();
                         dtRegole = Function.LeggiFoglioExcelRegoleModello770(_sPathFileExcel, _wb);
+                        nomefoglio = _dtSheetName.Rows[0].ItemArray[0].ToString();
                     }
 
                     // Legge foglio Modello 770

@@ -21,6 +21,7 @@ namespace Mapper.Tests
     static class Aiuto
     {
         const BindingFlags Tutti = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+        static Log _Registratore;
 
         public static object Chiama(object oggetto, string metodo, params object[] argomenti)
         {
@@ -61,14 +62,19 @@ namespace Mapper.Tests
             foreach (FieldInfo fi in typeof(FrmMain).GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
                 if (!fi.IsLiteral && !fi.IsInitOnly)
                     fi.SetValue(null, fi.FieldType.IsValueType ? Activator.CreateInstance(fi.FieldType) : null);
-            Log registratore = new Log();
-            registratore.Init("Mapper.log");
+            if (_Registratore == null)
+            {
+                // One log for every form the tests open, as the program has one per run; its own
+                // name leaves Mapper.log to Program.Main.
+                _Registratore = new Log();
+                _Registratore.Init("MapperTestForm.log");
+            }
             FrmMain frm = new FrmMain();
             frm.SetPathFileDaMappare(sExcel);
             frm.SetPathFileXMLFepa(sStruttura);
             frm.SetTipoOperazione(sOperazione);
             frm.SetContenutoFile(sContenuto);
-            frm.SetLog(registratore);
+            frm.SetLog(_Registratore);
             frm.Show();
             Application.DoEvents();
             return frm;
@@ -101,14 +107,22 @@ namespace Mapper.Tests
         /// Drags grid column nColonna onto a field: the grid's MouseDown builds the payload and the
         /// field's DragDrop receives it, as DoDragDrop hands it on.
         /// </summary>
-        public static void Trascina(FrmMain frm, int nColonna, Control destinazione)
+        public static void Trascina(FrmMain frm, int nColonna, Control destinazione, int nRiga = 0)
         {
             DataGridView griglia = Griglia(frm);
             Rectangle cella = griglia.GetCellDisplayRectangle(nColonna, 0, false);
             Chiama(frm, "dataGridViewExcel_MouseDown", griglia, new MouseEventArgs(MouseButtons.Left, 1, cella.X + 2, cella.Y + 2, 0));
             object valore = Campo<object>(frm, "valueFromMouseDown");
-            DragEventArgs e = new DragEventArgs(new DataObject(valore.ToString()), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy);
-            Chiama(frm, destinazione is DataGridView ? "tmpDataGrid_DragDrop" : "txtcampostruttura_DragDrop", destinazione, e);
+            Point punto = Point.Empty;
+            DataGridView quadro = destinazione as DataGridView;
+            if (quadro != null)
+            {
+                // Modello 770: the drop lands on a cell of the quadro grid, found from the screen point.
+                cella = quadro.GetCellDisplayRectangle(quadro.ColumnCount - 2, nRiga, false);
+                punto = quadro.PointToScreen(new Point(cella.X + 2, cella.Y + 2));
+            }
+            DragEventArgs e = new DragEventArgs(new DataObject(valore.ToString()), 0, punto.X, punto.Y, DragDropEffects.Copy, DragDropEffects.Copy);
+            Chiama(frm, quadro != null ? "tmpDataGrid_DragDrop" : "txtcampostruttura_DragDrop", destinazione, e);
         }
 
         public static void Scrivi(string sPath, params KeyValuePair<string, object[][]>[] fogli)

@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Mapper.Tests
+{
+    public class Modello770Test
+    {
+        readonly string _sCartella = Aiuto.Cartella();
+        string Dati { get { return Path.Combine(_sCartella, "modello770.xlsx"); } }
+        string Quadri { get { return Path.Combine(_sCartella, "quadri770.xlsx"); } }
+
+        public Modello770Test()
+        {
+            Aiuto.Esempio(_sCartella, "modello770.xlsx");
+            Aiuto.Esempio(_sCartella, "quadri770.xlsx");
+        }
+
+        static DataGridView Quadro(FrmMain frm, string sQuadro)
+        {
+            return Aiuto.Ctrl<DataGridView>(Aiuto.Mostra(frm, sQuadro), "DataGridView" + sQuadro);
+        }
+
+        [Fact]
+        public void MappaturaQuadriNuovaModificataEVisualizzata()
+        {
+            using (Dialoghi dialoghi = new Dialoghi())
+            {
+                FrmMain frm = Aiuto.Apri(Dati, Quadri, "n", "modello770");
+                Assert.NotNull(FrmMain._wbModello770);
+                string[] tabs = Aiuto.Campo<TabControl>(frm, "tabCtrlStruttura").TabPages.Cast<TabPage>().Select(t => t.Name).ToArray();
+                Assert.Equal(new[] { "Parametri", "Quadro SY", "Quadro ST" }, tabs);
+
+                DataGridView sy = Quadro(frm, "Quadro SY");
+                Assert.Equal("MAPPATURA", sy[9, 0].Value);
+                Aiuto.Trascina(frm, 0, sy, 1);
+                Aiuto.Trascina(frm, 1, sy, 2);
+                Assert.Equal("A", sy[9, 1].Value);
+                Assert.Equal(Color.LightGreen, sy.Rows[1].DefaultCellStyle.BackColor);
+                Assert.Equal(Color.LightBlue, Aiuto.Griglia(frm).Columns[0].DefaultCellStyle.BackColor);
+
+                Rectangle cella = sy.GetCellDisplayRectangle(9, 2, false);
+                Aiuto.Chiama(frm, "tmpDataGrid_CellMouseDown", sy, new DataGridViewCellMouseEventArgs(9, 2, 2, 2, new MouseEventArgs(MouseButtons.Right, 1, cella.X + 2, cella.Y + 2, 0)));
+                sy.Rows[2].ContextMenuStrip.Close();
+                Aiuto.Chiama(frm, "cut_Click", null, EventArgs.Empty);
+                Assert.Equal("", sy[9, 2].Value);
+
+                Aiuto.Trascina(frm, 1, sy, 0);
+                Assert.Equal("Trascinare su una cella della colonna MAPPATURA.", dialoghi.Messaggi.Single());
+                Aiuto.Chiama(frm, "toolStripBtnSalva_Click", null, EventArgs.Empty);
+                Assert.Equal("Salvataggio terminato.", dialoghi.Messaggi.Last());
+                frm.Dispose();
+
+                Assert.Equal("salvato", File.ReadAllText(Path.Combine(_sCartella, "modello770.txt")).Trim());
+                Assert.False(File.Exists(Dati + ".new"));
+                List<string[]> quadro = Aiuto.Leggi(Dati, "Quadro SY");
+                Assert.Equal(new[] { "MAPPATURA", "" }, quadro[0].Skip(9).ToArray());
+                Assert.Equal(new[] { "A", "0" }, quadro[1].Skip(9).ToArray());
+                Assert.Null(Aiuto.Leggi(Dati, "Quadro ST"));
+                Assert.Equal(new[] { "compensi", "No", "0" }, Aiuto.Leggi(Dati, "Rules")[1].Skip(3).Take(3).ToArray());
+                Assert.Null(Aiuto.Leggi(Quadri, "Rules"));
+
+                foreach (string sOperazione in new[] { "m", "v" })
+                {
+                    frm = Aiuto.Apri(Dati, Quadri, sOperazione, "modello770");
+                    tabs = Aiuto.Campo<TabControl>(frm, "tabCtrlStruttura").TabPages.Cast<TabPage>().Select(t => t.Name).ToArray();
+                    Assert.Equal(new[] { "Parametri", "Quadro SY" }, tabs);
+                    sy = Quadro(frm, "Quadro SY");
+                    Assert.Equal("A", sy[9, 1].Value);
+                    Assert.Equal(Color.LightGreen, sy.Rows[1].DefaultCellStyle.BackColor);
+                    Assert.Equal("Compensi", Aiuto.Ctrl<ComboBox>(Aiuto.Tab(frm, "Parametri"), "cmbSelFoglioModello770").Text);
+                    Assert.Equal(sOperazione == "m", Aiuto.Griglia(frm).Enabled);
+                    Assert.Equal(sOperazione == "m", Aiuto.Campo<ToolStripButton>(frm, "toolStripBtnSalva").Visible);
+                    frm.Dispose();
+                }
+            }
+        }
+    }
+}
