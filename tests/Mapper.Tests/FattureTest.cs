@@ -119,6 +119,10 @@ namespace Mapper.Tests
                 Assert.Equal("Imponibile", Aiuto.Ctrl<TextBox>(corpo, "txtcampostruttura21").Text);
                 Assert.True(Aiuto.Ctrl<Button>(corpo, "btnAggiungiRiga1").Visible);
 
+                Aiuto.Ctrl<ComboBox>(Aiuto.Tab(frm, "Dati Fornitori"), "cmbSelFoglioClienti").Text = "Fornitori";
+                Assert.Equal("Fornitori", ((System.Data.DataTable)Aiuto.Griglia(frm).DataSource).TableName);
+                Assert.NotNull(Aiuto.Tab(frm, "Associazione Fornitori"));
+
                 Aiuto.Ctrl<ComboBox>(Aiuto.Tab(frm, "Parametri"), "cmbTipoFattura").SelectedIndex = 1;
                 Assert.NotNull(Aiuto.Tab(frm, "Dati Clienti"));
                 Assert.Null(Aiuto.Tab(frm, "Dati Fornitori"));
@@ -160,7 +164,7 @@ namespace Mapper.Tests
 
                 frm = Apri("n");
                 Aiuto.Trascina(frm, 2, Campo(frm, "Dati Fornitori", 0));
-                Aiuto.Chiama(frm, "FrmMain_KeyDown", frm, new KeyEventArgs(Keys.Escape));
+                frm.Close();
                 Assert.Equal(new[] { "Vuoi salvare le modifiche ?" }, dialoghi.Messaggi);
                 Assert.True(frm.IsDisposed);
                 Assert.Equal("", Esito);
