@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using NPOI.SS.UserModel;
-using NPOI.XSSF.UserModel;
 using VelveDex;
 using Xunit;
 
@@ -32,11 +31,6 @@ namespace Mapper.Tests
         public static T Campo<T>(object oggetto, string nome)
         {
             return (T)oggetto.GetType().GetField(nome, Tutti).GetValue(oggetto);
-        }
-
-        public static T Statico<T>(string nome)
-        {
-            return (T)typeof(FrmMain).GetField(nome, Tutti).GetValue(null);
         }
 
         public static string Cartella()
@@ -125,29 +119,11 @@ namespace Mapper.Tests
             Chiama(frm, quadro != null ? "tmpDataGrid_DragDrop" : "txtcampostruttura_DragDrop", destinazione, e);
         }
 
-        public static void Scrivi(string sPath, params KeyValuePair<string, object[][]>[] fogli)
+        /// <summary>V mode: the grid gives no drag source and Save is hidden.</summary>
+        public static void VerificaSolaLettura(FrmMain frm)
         {
-            IWorkbook wb = new XSSFWorkbook();
-            foreach (KeyValuePair<string, object[][]> foglio in fogli)
-            {
-                ISheet sheet = wb.CreateSheet(foglio.Key);
-                for (int r = 0; r < foglio.Value.Length; r++)
-                {
-                    IRow row = sheet.CreateRow(r);
-                    for (int c = 0; c < foglio.Value[r].Length; c++)
-                    {
-                        object v = foglio.Value[r][c];
-                        if (v is double || v is int) row.CreateCell(c).SetCellValue(Convert.ToDouble(v));
-                        else if (v != null) row.CreateCell(c).SetCellValue(v.ToString());
-                    }
-                }
-            }
-            using (FileStream fs = new FileStream(sPath, FileMode.Create)) wb.Write(fs);
-        }
-
-        public static KeyValuePair<string, object[][]> Foglio(string sNome, params object[][] righe)
-        {
-            return new KeyValuePair<string, object[][]>(sNome, righe);
+            Assert.False(Griglia(frm).Enabled);
+            Assert.False(Campo<ToolStripButton>(frm, "toolStripBtnSalva").Visible);
         }
 
         /// <summary>The sheet as text, row by row; null when the workbook has no such sheet.</summary>

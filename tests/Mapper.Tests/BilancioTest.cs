@@ -80,8 +80,7 @@ namespace Mapper.Tests
 
                 frm = Apri("v");
                 Assert.Equal("C", Campo(frm, "32").Text);
-                Assert.False(Aiuto.Griglia(frm).Enabled);
-                Assert.False(Aiuto.Campo<ToolStripButton>(frm, "toolStripBtnSalva").Visible);
+                Aiuto.VerificaSolaLettura(frm);
                 frm.Dispose();
             }
         }

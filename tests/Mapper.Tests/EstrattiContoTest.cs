@@ -64,8 +64,7 @@ namespace Mapper.Tests
 
                 frm = Apri("econti", "v");
                 Assert.Equal("C", Campo(frm, "Movimenti", "22").Text);
-                Assert.False(Aiuto.Griglia(frm).Enabled);
-                Assert.False(Aiuto.Campo<ToolStripButton>(frm, "toolStripBtnSalva").Visible);
+                Aiuto.VerificaSolaLettura(frm);
                 frm.Dispose();
             }
         }
@@ -112,8 +111,7 @@ namespace Mapper.Tests
 
                 frm = Apri("raggiva", "v");
                 Assert.Equal("Aliquota", Campo(frm, "Dati Raggiva", "22").Text);
-                Assert.False(Aiuto.Griglia(frm).Enabled);
-                Assert.False(Aiuto.Campo<ToolStripButton>(frm, "toolStripBtnSalva").Visible);
+                Aiuto.VerificaSolaLettura(frm);
                 frm.Dispose();
             }
         }
