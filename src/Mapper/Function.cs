@@ -1238,12 +1238,6 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
         {
             try
             {
-                // The workbook is closed before copying, so that the copy reads a finished .new
-                // file.
-                wb.Close();
-                // Hook: attendo qualche millisecondo per permettere la chiusura corretta del file.
-                Thread.Sleep(200);
-
                 // The copy overwrites the original, then the temporary file is removed. If the
                 // copy fails, the .new file is kept.
                 File.Copy(sPathFileExcel + ".new",sPathFileExcel,true);
@@ -1260,20 +1254,13 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
         }
 
         /// <summary>
-        /// Closes both workbooks, then replaces the mapping file with its ".new" copy. The path
-        /// passed in is the final path, without ".new".
+        /// Replaces the mapping file with its ".new" copy; both workbooks stay open, because the
+        /// form saves them again. The path passed in is the final path, without ".new".
         /// </summary>
         public static bool RinominaMappatura770(string sPathFileExcelMappa, IWorkbook wb, IWorkbook wbMappatura)
         {
             try
             {
-                wb.Close();
-                // Hook: attendo qualche millisecondo per permettere la chiusura corretta del file.
-                Thread.Sleep(200);
-                wbMappatura.Close();
-                // Hook: attendo qualche millisecondo per permettere la chiusura corretta del file.
-                Thread.Sleep(200);
-
                 string sNuovoFileMappa = sPathFileExcelMappa + ".new";
                 int lastIndex = sNuovoFileMappa.LastIndexOf('.');
                 // Cutting at the last '.' removes the ".new" just added. For example,

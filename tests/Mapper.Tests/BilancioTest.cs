@@ -51,10 +51,12 @@ namespace Mapper.Tests
                 Aiuto.Ctrl<CheckBox>(tab, "chkSplitCodiceConto").Checked = true;
                 Button btnRegola = Aiuto.Ctrl<Button>(tab, "btnregola32");
                 Assert.True(btnRegola.Visible);
+                // The rule comes after a first save: the second save of the session must write it.
+                Aiuto.Chiama(frm, "toolStripBtnSalva_Click", null, EventArgs.Empty);
                 Aiuto.Chiama(frm, "btnRegola_Click", btnRegola, EventArgs.Empty);
                 Assert.Equal(new[] { "A", "B", "C" }, colonne);
                 Aiuto.Chiama(frm, "toolStripBtnSalva_Click", null, EventArgs.Empty);
-                Assert.Equal(new[] { "Salvataggio terminato." }, dialoghi.Messaggi);
+                Assert.Equal(new[] { "Salvataggio terminato.", "Salvataggio terminato." }, dialoghi.Messaggi);
                 frm.Dispose();
 
                 Assert.Equal("salvato", File.ReadAllText(Path.Combine(_sCartella, "bilancio.txt")).Trim());
