@@ -1508,7 +1508,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                 }
 
                 // SALVA SUL FILE TEMPLATE
-                using (FileStream sw = new FileStream(sPathFileExcelExt, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                using (FileStream sw = new FileStream(sPathFileExcelExt, FileMode.Create, FileAccess.ReadWrite))
                 {
                     wb.Write(sw);
                     sw.Close();

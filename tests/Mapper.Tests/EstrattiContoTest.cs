@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
 
 namespace Mapper.Tests
@@ -83,6 +84,29 @@ namespace Mapper.Tests
                 Assert.Equal("", Esito("econti"));
                 Assert.Null(Aiuto.Leggi(Path.Combine(_sCartella, "econti.xlsx"), "Rules"));
                 frm.Dispose();
+            }
+        }
+
+        [Fact]
+        public void IlTemplateRiscrittoPiuCortoSiRiapre()
+        {
+            using (new Dialoghi())
+            {
+                FrmMain frm = Apri("econti", "n");
+                Aiuto.Trascina(frm, 0, Campo(frm, "Movimenti", "20"));
+                Aiuto.Trascina(frm, 1, Campo(frm, "Movimenti", "21"));
+                Aiuto.Trascina(frm, 2, Campo(frm, "Movimenti", "22"));
+                Aiuto.Trascina(frm, 5, Campo(frm, "Movimenti", "33"));
+                Aiuto.Chiama(frm, "toolStripBtnSalva_Click", null, EventArgs.Empty);
+                Aiuto.Chiama(frm, "btnCampoStruttura_Click", Aiuto.Ctrl<Button>(Aiuto.Tab(frm, "Movimenti"), "btncampostruttura21"), EventArgs.Empty);
+                Aiuto.Chiama(frm, "toolStripBtnSalva_Click", null, EventArgs.Empty);
+                frm.Dispose();
+                // The second template is shorter than the first: it must replace it whole, so that
+                // its zip directory, read from the end of the file, is the new one.
+                string sTemplate = Path.Combine(_sCartella, "econti_template.xlsx");
+                using (ZipFile zip = new ZipFile(sTemplate))
+                    Assert.True(zip.TestArchive(true));
+                Assert.DoesNotContain(Aiuto.Leggi(sTemplate, "Rules"), r => r.Contains("EstrattoConto.Movimenti.DataValuta"));
             }
         }
 
