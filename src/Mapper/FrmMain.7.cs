@@ -494,10 +494,10 @@ namespace Mapper
                     {
                         if (control is TextBox && control.Name.Equals("txtNumeroRigheIntestazione"))
                         {
-                            // The header row count is read from a TextBox on the named tab. Text
-                            // that is not a number throws, and the catch then skips the save
-                            // completely.
-                            _nNumeroRigheIntestazione = Convert.ToInt32(control.Text);
+                            // The header row count is read from a TextBox on the named tab. An
+                            // empty box (header unticked) counts as 0; other text that is not a
+                            // number throws, and the catch then skips the save completely.
+                            _nNumeroRigheIntestazione = control.Text.Length == 0 ? 0 : Convert.ToInt32(control.Text);
                             break;
                         }
                     }
@@ -511,7 +511,7 @@ namespace Mapper
                     {
                         if (control is TextBox && control.Name.Equals("txtNumeroRigheIntestazione"))
                         {
-                            _nNumeroRigheIntestazione = Convert.ToInt32(control.Text);
+                            _nNumeroRigheIntestazione = control.Text.Length == 0 ? 0 : Convert.ToInt32(control.Text);
                             break;
                         }
                     }
@@ -538,7 +538,7 @@ namespace Mapper
                     {
                         if (control is TextBox && control.Name.Equals("txtNumeroRigheIntestazione"))
                         {
-                            _nNumeroRigheIntestazione = Convert.ToInt32(control.Text);
+                            _nNumeroRigheIntestazione = control.Text.Length == 0 ? 0 : Convert.ToInt32(control.Text);
                             break;
                         }
                     }
@@ -551,7 +551,7 @@ namespace Mapper
                     {
                         if (control is TextBox && control.Name.Equals("txtNumeroRigheIntestazione"))
                         {
-                            _nNumeroRigheIntestazione = Convert.ToInt32(control.Text);
+                            _nNumeroRigheIntestazione = control.Text.Length == 0 ? 0 : Convert.ToInt32(control.Text);
                             break;
                         }
                     }

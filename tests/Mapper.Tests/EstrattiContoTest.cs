@@ -111,6 +111,25 @@ namespace Mapper.Tests
         }
 
         [Fact]
+        public void IntestazioneToltaSalvaZeroRighe()
+        {
+            using (Dialoghi dialoghi = new Dialoghi())
+            {
+                FrmMain frm = Apri("econti", "n");
+                CheckBox intestazione = Aiuto.Ctrl<CheckBox>(Aiuto.Tab(frm, "Movimenti"), "chkIntestazioneFoglio");
+                intestazione.Checked = true;
+                intestazione.Checked = false;
+                Aiuto.Trascina(frm, 0, Campo(frm, "Movimenti", "20"));
+                Aiuto.Trascina(frm, 2, Campo(frm, "Movimenti", "22"));
+                Aiuto.Trascina(frm, 5, Campo(frm, "Movimenti", "33"));
+                Aiuto.Chiama(frm, "toolStripBtnSalva_Click", null, EventArgs.Empty);
+                Assert.Equal(new[] { "Salvataggio terminato." }, dialoghi.Messaggi);
+                frm.Dispose();
+                Assert.Equal(new[] { "", "", "", "", "Si", "0" }, Aiuto.Leggi(Path.Combine(_sCartella, "econti.xlsx"), "Rules")[1]);
+            }
+        }
+
+        [Fact]
         public void RaggruppamentiIvaNuoviModificatiEVisualizzati()
         {
             using (Dialoghi dialoghi = new Dialoghi())
