@@ -28,7 +28,7 @@ namespace Mapper.Tests
         [Fact]
         public void MappaturaQuadriNuovaModificataEVisualizzata()
         {
-            using (Dialoghi dialoghi = new Dialoghi())
+            using (Dialoghi dialoghi = new Dialoghi(m => DialogResult.Yes))
             {
                 FrmMain frm = Aiuto.Apri(Dati, Quadri, "n", "modello770");
                 Assert.NotNull(FrmMain._wbModello770);
@@ -43,13 +43,7 @@ namespace Mapper.Tests
                 Assert.Equal(Color.LightGreen, sy.Rows[1].DefaultCellStyle.BackColor);
                 Assert.Equal(Color.LightBlue, Aiuto.Griglia(frm).Columns[0].DefaultCellStyle.BackColor);
 
-                Rectangle cella = sy.GetCellDisplayRectangle(9, 2, false);
-                Aiuto.Chiama(frm, "tmpDataGrid_CellMouseDown", sy, new DataGridViewCellMouseEventArgs(9, 2, 2, 2, new MouseEventArgs(MouseButtons.Right, 1, cella.X + 2, cella.Y + 2, 0)));
-                sy.Rows[2].ContextMenuStrip.Close();
-                Aiuto.Chiama(frm, "cut_Click", null, EventArgs.Empty);
-                Assert.Equal("", sy[9, 2].Value);
-
-                Aiuto.Trascina(frm, 1, sy, 0);
+                Aiuto.Trascina(frm, 2, sy, 0);
                 Assert.Equal("Trascinare su una cella della colonna MAPPATURA.", dialoghi.Messaggi.Single());
                 Aiuto.Chiama(frm, "toolStripBtnSalva_Click", null, EventArgs.Empty);
                 Assert.Equal("Salvataggio terminato.", dialoghi.Messaggi.Last());
@@ -60,6 +54,7 @@ namespace Mapper.Tests
                 List<string[]> quadro = Aiuto.Leggi(Dati, "Quadro SY");
                 Assert.Equal(new[] { "MAPPATURA", "" }, quadro[0].Skip(9).ToArray());
                 Assert.Equal(new[] { "A", "0" }, quadro[1].Skip(9).ToArray());
+                Assert.Equal(new[] { "B", "1" }, quadro[2].Skip(9).ToArray());
                 Assert.Null(Aiuto.Leggi(Dati, "Quadro ST"));
                 Assert.Equal(new[] { "compensi", "No", "0" }, Aiuto.Leggi(Dati, "Rules")[1].Skip(3).Take(3).ToArray());
                 Assert.Null(Aiuto.Leggi(Quadri, "Rules"));
@@ -77,6 +72,20 @@ namespace Mapper.Tests
                     Assert.Equal(sOperazione == "m", Aiuto.Campo<ToolStripButton>(frm, "toolStripBtnSalva").Visible);
                     frm.Dispose();
                 }
+
+                // "Elimina Mappatura" alone is a change: leaving asks to save it.
+                frm = Aiuto.Apri(Dati, Quadri, "m", "modello770");
+                sy = Quadro(frm, "Quadro SY");
+                Rectangle cella = sy.GetCellDisplayRectangle(9, 2, false);
+                Aiuto.Chiama(frm, "tmpDataGrid_CellMouseDown", sy, new DataGridViewCellMouseEventArgs(9, 2, 2, 2, new MouseEventArgs(MouseButtons.Right, 1, cella.X + 2, cella.Y + 2, 0)));
+                sy.Rows[2].ContextMenuStrip.Close();
+                Aiuto.Chiama(frm, "cut_Click", null, EventArgs.Empty);
+                Assert.Equal("", sy[9, 2].Value);
+                Aiuto.Chiama(frm, "toolStripBtnEsci_Click", null, EventArgs.Empty);
+                Assert.Equal(new[] { "Vuoi salvare le modifiche ?", "Salvataggio terminato." }, dialoghi.Messaggi.Skip(2));
+                quadro = Aiuto.Leggi(Dati, "Quadro SY");
+                Assert.Equal(new[] { "A", "0" }, quadro[1].Skip(9).ToArray());
+                Assert.Equal(new[] { "", "" }, quadro[2].Skip(9).ToArray());
             }
         }
     }
