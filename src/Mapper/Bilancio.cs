@@ -174,13 +174,13 @@ namespace Mapper
                                                 // il ciclo e' nell'intorno di 0-15 perchè occorre cautelarsi dall'eccezione di formato di style opaque
                                                 // ex: index=14 formato stringa=d-mmm-yy
                                                 // Fra i formati numerici occorre stare nell'intorno.
-                                                if (style.DataFormat >= 0 && style.DataFormat <= 15)
+                                                if (style.DataFormat > 0 && style.DataFormat <= 15)
                                                 {
                                                     // DataFormat is the style's format index, used here
                                                     // directly as a digit count: index 2 with
                                                     // 79.99999999 gives 80, while index 14 keeps 14
-                                                    // digits. Math.Round without a mode rounds halves to
-                                                    // even.
+                                                    // digits. General (index 0) is not rounded. Math.Round
+                                                    // without a mode rounds halves to even.
                                                     dbNumeroCol = Math.Round(dbNumeroCol, (int)style.DataFormat);
                                                 }
 
@@ -687,7 +687,7 @@ namespace Mapper
                 }
                 
                 // Memorizza su Excel il file modificato
-                using (FileStream file = new FileStream(sPathFileExcel + ".new", FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                using (FileStream file = new FileStream(sPathFileExcel + ".new", FileMode.Create, FileAccess.ReadWrite))
                 {
                     wb.Write(file);
                     file.Close();

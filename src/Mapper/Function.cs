@@ -947,6 +947,7 @@ namespace Mapper {
                                  + "TagXMLFepa = 'FatturaElettronica.FatturaElettronicaBody.DatiBeniServizi.DettaglioLinee.Natura') And "
                                  + "TagXMLFepa <> 'FatturaElettronica.FatturaElettronicaBody.DatiBeniServizi.DettaglioLinee.AltriDatiGestionali.CodiceIVA' And "
                                  + "TagXMLFepa <> 'FatturaElettronica.FatturaElettronicaBody.DatiBeniServizi.DettaglioLinee.PrezzoTotale' And "
+                                 + "NumeroColonna >= 0 And "
                                  + "NumRigaConCampiCiclici = " + nRigaCiclicaTmp;
                         DataRow[] drAliquote = dt.Select(strValue);
                         if (drAliquote.Length == 0)
@@ -1217,7 +1218,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                     ScriviFoglioExcelCampiRegole(sPathFileExcel, dtCampi, wb);
 
                 // SALVA SUL FILE TEMPORANEO .new
-                using (FileStream sw = new FileStream(sPathFileExcel + ".new", FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                using (FileStream sw = new FileStream(sPathFileExcel + ".new", FileMode.Create, FileAccess.ReadWrite))
                 {
                     wb.Write(sw);
                     sw.Close();
@@ -1386,7 +1387,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                 }
 
                 // SALVA SUL FILE TEMPORANEO .new
-                using (FileStream sw = new FileStream(sPathFileExcel + ".new", FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                using (FileStream sw = new FileStream(sPathFileExcel + ".new", FileMode.Create, FileAccess.ReadWrite))
                 {
                     wb.Write(sw);
                     sw.Close();
@@ -1835,10 +1836,10 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                             {
                                 double dTmp = cell.NumericCellValue;
                                 ICellStyle cellStyle = cell.CellStyle;
-                                // The built-in format index 0 to 15 is used as the number of
+                                // The built-in format index 1 to 15 is used as the number of
                                 // decimals for rounding. For example, index 2 rounds 3.14159 to
-                                // 3.14.
-                                if (cellStyle.DataFormat >= 0 && cellStyle.DataFormat <= 15)
+                                // 3.14. General (index 0) is not rounded.
+                                if (cellStyle.DataFormat > 0 && cellStyle.DataFormat <= 15)
                                 {
                                     dTmp = Math.Round(dTmp, cellStyle.DataFormat);
                                 }
@@ -1903,7 +1904,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                                     {
                                         double value = cell.NumericCellValue;
                                         ICellStyle cellStyle = cell.CellStyle;
-                                        if (cellStyle.DataFormat >= 0 && cellStyle.DataFormat <= 15)
+                                        if (cellStyle.DataFormat > 0 && cellStyle.DataFormat <= 15)
                                         {
                                             value = Math.Round(value, cellStyle.DataFormat);
                                         }
@@ -2060,7 +2061,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                                         {
                                             double value = cell.NumericCellValue;
                                             ICellStyle cellStyle = cell.CellStyle;
-                                            if (cellStyle.DataFormat >= 0 && cellStyle.DataFormat <= 15)
+                                            if (cellStyle.DataFormat > 0 && cellStyle.DataFormat <= 15)
                                             {
                                                 value = Math.Round(value, cellStyle.DataFormat);
                                             }
@@ -2148,7 +2149,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                             {
                                 double dTmp = cell.NumericCellValue;
                                 ICellStyle cellStyle = cell.CellStyle;
-                                if (cellStyle.DataFormat >= 0 && cellStyle.DataFormat <= 15)
+                                if (cellStyle.DataFormat > 0 && cellStyle.DataFormat <= 15)
                                 {
                                     dTmp = Math.Round(dTmp, cellStyle.DataFormat);
                                 }
@@ -2173,9 +2174,9 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                     row = (IRow)rows.Current;
                     dr = dt.NewRow();
 
-                    // Each data row is read up to its own last cell, so a row wider than the
-                    // heading row throws and the method returns null.
-                    for (int j = 0; j < row.LastCellNum; j++)
+                    // Each data row is read up to its own last cell, but no further than the
+                    // heading row: cells beyond it are ignored.
+                    for (int j = 0; j < row.LastCellNum && j < dt.Columns.Count; j++)
                     {
                         ICell cell = row.GetCell(j);
                         if (cell == null)
@@ -2213,7 +2214,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                                     {
                                         double value = cell.NumericCellValue;
                                         ICellStyle cellStyle = cell.CellStyle;
-                                        if (cellStyle.DataFormat >= 0 && cellStyle.DataFormat <= 15)
+                                        if (cellStyle.DataFormat > 0 && cellStyle.DataFormat <= 15)
                                         {
                                             value = Math.Round(value, cellStyle.DataFormat);
                                         }

@@ -157,11 +157,11 @@ namespace Mapper
                                                 // Math.Round accepts only 0 to 15 digits and throws
                                                 // outside that range, so the DataFormat index is
                                                 // used as a digit count only inside those bounds.
-                                                // For example, index 2 rounds 3.14159 to 3.14. This
-                                                // Math.Round overload rounds half to even, unlike
-                                                // the plain numeric branch above, so 2.5 with index
-                                                // 0 becomes 2.
-                                                if (style.DataFormat >= 0 && style.DataFormat <= 15)
+                                                // For example, index 2 rounds 3.14159 to 3.14;
+                                                // General (index 0) is not rounded. This Math.Round
+                                                // overload rounds half to even, unlike the plain
+                                                // numeric branch above, so 2.25 with index 1 becomes 2.2.
+                                                if (style.DataFormat > 0 && style.DataFormat <= 15)
                                                 {
                                                     d = Math.Round(d, style.DataFormat);
                                                 }
@@ -249,9 +249,9 @@ namespace Mapper
             try
             {
                 sheet = wbModello770.GetSheet(sNomeFoglio);
-                // totRig is the count of physical rows, and the loop below reads indexes 0 to
-                // totRig - 1.
-                totRig = sheet.PhysicalNumberOfRows;
+                // The loop below reads indexes 0 to totRig - 1, up to the last row, so blank rows
+                // in between do not cut off the rows after them.
+                totRig = sheet.LastRowNum + 1;
                 // The column count comes from row 0 only. Cells of later rows beyond that width,
                 // plus the two extra "N" columns, are not copied.
                 row = sheet.GetRow(0);
@@ -336,7 +336,7 @@ namespace Mapper
                                             {
                                                 double d = cell.NumericCellValue;
                                                 ICellStyle style = cell.CellStyle;
-                                                if (style.DataFormat >= 0 && style.DataFormat <= 15)
+                                                if (style.DataFormat > 0 && style.DataFormat <= 15)
                                                 {
                                                     d = Math.Round(d, style.DataFormat);
                                                 }

@@ -126,6 +126,25 @@ namespace Mapper.Tests
             Assert.False(Campo<ToolStripButton>(frm, "toolStripBtnSalva").Visible);
         }
 
+        /// <summary>Opens the workbook, lets modifica change it and writes it back.</summary>
+        public static void Modifica(string sPath, Action<IWorkbook> modifica)
+        {
+            IWorkbook wb;
+            using (FileStream fs = new FileStream(sPath, FileMode.Open, FileAccess.Read))
+                wb = WorkbookFactory.Create(fs);
+            modifica(wb);
+            using (FileStream fs = new FileStream(sPath, FileMode.Create, FileAccess.Write))
+                wb.Write(fs);
+        }
+
+        /// <summary>A formula in the General format, its result stored as Excel stores it.</summary>
+        public static void Formula(IWorkbook wb, string sFoglio, int nRiga, int nColonna, string sFormula)
+        {
+            ICell cella = wb.GetSheet(sFoglio).GetRow(nRiga).CreateCell(nColonna);
+            cella.SetCellFormula(sFormula);
+            wb.GetCreationHelper().CreateFormulaEvaluator().EvaluateFormulaCell(cella);
+        }
+
         /// <summary>The sheet as text, row by row; null when the workbook has no such sheet.</summary>
         public static List<string[]> Leggi(string sPath, string sFoglio)
         {

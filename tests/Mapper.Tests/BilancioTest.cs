@@ -4,6 +4,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
 
 namespace Mapper.Tests
@@ -41,11 +42,16 @@ namespace Mapper.Tests
                 Aiuto.Campo<TextBox>(f, "txtValore1").Text = "Cassa contanti";
                 Aiuto.Chiama(f, "btnSalva_Click", null, EventArgs.Empty);
             };
+            // A formula in the General format keeps its decimals; a longer .new left by an earlier
+            // save is replaced, not overwritten in part.
+            Aiuto.Modifica(Excel, wb => Aiuto.Formula(wb, "Bilancio 2023", 4, 2, "25340.5+0.25"));
+            File.WriteAllBytes(Excel + ".new", new byte[100000]);
             using (Dialoghi dialoghi = new Dialoghi(null, regola))
             {
                 FrmMain frm = Apri("n");
                 TabPage tab = Aiuto.Mostra(frm, "Bilancio");
                 Assert.Equal("1", Aiuto.Ctrl<TextBox>(tab, "txtNumeroRigheIntestazione").Text);
+                Assert.Equal("25340,75", Aiuto.Griglia(frm)[2, 4].Value);
                 Aiuto.Trascina(frm, 0, Campo(frm, "20"));
                 Aiuto.Trascina(frm, 2, Campo(frm, "32"));
                 Aiuto.Ctrl<CheckBox>(tab, "chkSplitCodiceConto").Checked = true;
@@ -53,6 +59,8 @@ namespace Mapper.Tests
                 Assert.True(btnRegola.Visible);
                 // The rule comes after a first save: the second save of the session must write it.
                 Aiuto.Chiama(frm, "toolStripBtnSalva_Click", null, EventArgs.Empty);
+                using (ZipFile zip = new ZipFile(Excel))
+                    Assert.True(zip.TestArchive(true));
                 Aiuto.Chiama(frm, "btnRegola_Click", btnRegola, EventArgs.Empty);
                 Assert.Equal(new[] { "A", "B", "C" }, colonne);
                 Aiuto.Chiama(frm, "toolStripBtnSalva_Click", null, EventArgs.Empty);

@@ -44,9 +44,12 @@ namespace Mapper.Tests
         [Fact]
         public void NuovaMappaturaSalvataNelFoglioRules()
         {
+            // A supplier row with a note past the last heading still loads the supplier sheet.
+            Aiuto.Modifica(Excel, wb => wb.GetSheet("Fornitori").GetRow(1).CreateCell(3).SetCellValue("nota"));
             using (Dialoghi dialoghi = new Dialoghi())
             {
                 FrmMain frm = Apri("n");
+                Assert.Equal(3, Aiuto.Campo<System.Data.DataSet>(frm, "dataSetExcel").Tables["Fornitori"].Columns.Count);
                 MappaObbligatori(frm);
                 Assert.Equal("Partita IVA fornitore", Campo(frm, "Dati Fornitori", 0).Text);
                 Assert.True(FrmMain._bModificato);
@@ -149,6 +152,18 @@ namespace Mapper.Tests
                 Assert.Contains("Occorre mappare la Data documento e il Numero documento", dialoghi.Messaggi.Last());
                 Assert.Equal("", Esito);
                 Assert.False(File.Exists(Excel + ".new"));
+                frm.Dispose();
+
+                // A detail group with neither rate nor nature mapped is incomplete, also where the
+                // structure makes the rate mandatory.
+                string sStruttura = Path.Combine(_sCartella, "struttura_fattura.txt");
+                File.WriteAllText(sStruttura, File.ReadAllText(sStruttura).Replace("obblig alternativo;Aliquota", "obbligatorio;Aliquota"));
+                frm = Apri("n");
+                MappaObbligatori(frm);
+                Aiuto.Chiama(frm, "btnCampoStruttura_Click", Aiuto.Ctrl<Button>(Aiuto.Mostra(frm, "Corpo"), "btncampostruttura12"), EventArgs.Empty);
+                Aiuto.Chiama(frm, "toolStripBtnSalva_Click", null, EventArgs.Empty);
+                Assert.Contains("Il campo Codice Iva e' alternativo al campo Aliquota Iva e/o Natura Iva.", dialoghi.Messaggi[dialoghi.Messaggi.Count - 2]);
+                Assert.Equal("salvatoincompleto", Esito);
                 frm.Dispose();
             }
         }

@@ -88,5 +88,27 @@ namespace Mapper.Tests
                 Assert.Equal(new[] { "", "" }, quadro[2].Skip(9).ToArray());
             }
         }
+
+        [Fact]
+        public void FormuleERigheVuoteLetteComeNelFoglio()
+        {
+            // Formulas in the General format keep their decimals; a blank row in a quadro does
+            // not hide the rows after it.
+            Aiuto.Modifica(Dati, wb => Aiuto.Formula(wb, "Compensi", 1, 3, "20001/2"));
+            Aiuto.Modifica(Quadri, wb =>
+            {
+                wb.GetSheet("Quadro SY").ShiftRows(2, 3, 1);
+                Aiuto.Formula(wb, "Quadro SY", 4, 7, "41/2");
+            });
+            using (new Dialoghi())
+            {
+                FrmMain frm = Aiuto.Apri(Dati, Quadri, "n", "modello770");
+                Assert.Equal("10000,5", Aiuto.Griglia(frm)[3, 1].Value);
+                DataGridView sy = Quadro(frm, "Quadro SY");
+                Assert.Equal("Nome", sy[3, 4].Value);
+                Assert.Equal("20,5", sy[7, 4].Value);
+                frm.Dispose();
+            }
+        }
     }
 }
