@@ -675,9 +675,7 @@ namespace Mapper
                 IEnumerable<NPOI.SS.UserModel.ICell> cells = rowH.Cells;
                 foreach (NPOI.SS.UserModel.ICell cellX in cells)
                 {
-                    // The +1 shifts the sizing: titles in columns 0 to 7 size columns 1 to 8, so
-                    // column 0 is never auto-sized.
-                    userSheet.AutoSizeColumn(cellX.ColumnIndex + 1);
+                    userSheet.AutoSizeColumn(cellX.ColumnIndex);
                 }
 
                 if (dtRegoleCampi != null)

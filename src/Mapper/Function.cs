@@ -1210,8 +1210,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                 List<ICell> cells = header.Cells;
                 foreach (ICell c in cells)
                 {
-                    // The autosize is shifted one column to the right of each heading cell.
-                    sheet.AutoSizeColumn(c.ColumnIndex + 1);
+                    sheet.AutoSizeColumn(c.ColumnIndex);
                 }
 
                 if (dtCampi != null)
@@ -1383,7 +1382,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                 List<ICell> cells = header.Cells;
                 foreach (ICell c in cells)
                 {
-                    sheet.AutoSizeColumn(c.ColumnIndex + 1);
+                    sheet.AutoSizeColumn(c.ColumnIndex);
                 }
 
                 // SALVA SUL FILE TEMPORANEO .new
@@ -1505,7 +1504,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                 List<ICell> cells = header.Cells;
                 foreach (ICell c in cells)
                 {
-                    sheet.AutoSizeColumn(c.ColumnIndex + 1);
+                    sheet.AutoSizeColumn(c.ColumnIndex);
                 }
 
                 // SALVA SUL FILE TEMPLATE
@@ -2866,7 +2865,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                 List<ICell> cells = header.Cells;
                 foreach (ICell c in cells)
                 {
-                    sheet.AutoSizeColumn(c.ColumnIndex + 1);
+                    sheet.AutoSizeColumn(c.ColumnIndex);
                 }
 
                 return true;

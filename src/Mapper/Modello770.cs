@@ -456,8 +456,7 @@ namespace Mapper
                 List<ICell> cells = r.Cells;
                 foreach (ICell c in cells)
                 {
-                    // The index is shifted by one, so the sized columns are 1 to 8, not 0 to 7.
-                    sheet.AutoSizeColumn((int)c.ColumnIndex + 1);
+                    sheet.AutoSizeColumn((int)c.ColumnIndex);
                 }
                 Thread.Sleep(200);
                 return true;
