@@ -236,90 +236,92 @@ namespace Mapper
                 string sRigaLetta;
                 // Encoding.Default is the system ANSI code page, so the file must be saved in that
                 // encoding for accented text to read correctly.
-                System.IO.StreamReader file = new System.IO.StreamReader(sPathFileEconto, System.Text.Encoding.Default);
-                while ((sRigaLetta = file.ReadLine()) != null)
+                using (System.IO.StreamReader file = new System.IO.StreamReader(sPathFileEconto, System.Text.Encoding.Default))
                 {
-                    string[] sSplit = sRigaLetta.Split(';');
-
-                    int iConuttore = 0;
-                    DataRow dRigaCorrente = null; 
-                    foreach (string sCampo in sSplit)
+                    while ((sRigaLetta = file.ReadLine()) != null)
                     {
-                        switch(iConuttore)
+                        string[] sSplit = sRigaLetta.Split(';');
+
+                        int iConuttore = 0;
+                        DataRow dRigaCorrente = null; 
+                        foreach (string sCampo in sSplit)
                         {
-                            case 5:
-                                break;
-                            case 6:
-                                break;
-                            case 7:
-                                if (sCampo.Trim().Equals(""))
-                                {
+                            switch(iConuttore)
+                            {
+                                case 5:
                                     break;
-                                }
-                                // Fields 8 to 13 write into the row created here. If field 7 is
-                                // blank but a later field is not, the row is still null, the write
-                                // throws, and the whole read returns null.
-                                dRigaCorrente = dtEconto.NewRow();
-                                dRigaCorrente["TagXML"] = sSplit[5];
-                                dRigaCorrente["TabStruttura"] = sCampo;
-                                break;
-                            case 8:
-                                if (sCampo.Trim().Equals(""))
-                                {
+                                case 6:
                                     break;
-                                }
-                                dRigaCorrente["CampoStruttura"] = sCampo;
-                                break;
-                            case 9:
-                                if (sCampo.Trim().Equals(""))
-                                {
+                                case 7:
+                                    if (sCampo.Trim().Equals(""))
+                                    {
+                                        break;
+                                    }
+                                    // Fields 8 to 13 write into the row created here. If field 7 is
+                                    // blank but a later field is not, the row is still null, the write
+                                    // throws, and the whole read returns null.
+                                    dRigaCorrente = dtEconto.NewRow();
+                                    dRigaCorrente["TagXML"] = sSplit[5];
+                                    dRigaCorrente["TabStruttura"] = sCampo;
                                     break;
-                                }
-                                dRigaCorrente["FormatoCampoBpoint"] = sCampo;
-                                break;
-                            case 10:
-                                if (sCampo.Trim().Equals(""))
-                                {
+                                case 8:
+                                    if (sCampo.Trim().Equals(""))
+                                    {
+                                        break;
+                                    }
+                                    dRigaCorrente["CampoStruttura"] = sCampo;
                                     break;
-                                }
-                                // Field 10 must have the form "tab-text", e.g. "2-5" gives
-                                // OrdineTab 2 and OrdineText 5. Without a '-' the index [1] throws
-                                // and the read fails.
-                                string[] sSubSplit = sCampo.Split('-');
-                                dRigaCorrente["OrdineTab"] = sSubSplit[0];
-                                dRigaCorrente["OrdineText"] = sSubSplit[1];
-                                break;
-                            case 11:
-                                if (sCampo.Trim().Equals(""))
-                                {
+                                case 9:
+                                    if (sCampo.Trim().Equals(""))
+                                    {
+                                        break;
+                                    }
+                                    dRigaCorrente["FormatoCampoBpoint"] = sCampo;
                                     break;
-                                }
-                                dRigaCorrente["RigaCiclica"] = sCampo;
-                                break;
-                            case 12:
-                                if (sCampo.Trim().Equals(""))
-                                {
+                                case 10:
+                                    if (sCampo.Trim().Equals(""))
+                                    {
+                                        break;
+                                    }
+                                    // Field 10 must have the form "tab-text", e.g. "2-5" gives
+                                    // OrdineTab 2 and OrdineText 5. Without a '-' the index [1] throws
+                                    // and the read fails.
+                                    string[] sSubSplit = sCampo.Split('-');
+                                    dRigaCorrente["OrdineTab"] = sSubSplit[0];
+                                    dRigaCorrente["OrdineText"] = sSubSplit[1];
                                     break;
-                                }
-                                dRigaCorrente["CampoObbligatorio"] = sCampo;
-                                break;
-                            case 13:
-                                if (sCampo.Trim().Equals(""))
-                                {
+                                case 11:
+                                    if (sCampo.Trim().Equals(""))
+                                    {
+                                        break;
+                                    }
+                                    dRigaCorrente["RigaCiclica"] = sCampo;
                                     break;
-                                }
-                                dRigaCorrente["ToolTip"] = sCampo;
-                                break;
+                                case 12:
+                                    if (sCampo.Trim().Equals(""))
+                                    {
+                                        break;
+                                    }
+                                    dRigaCorrente["CampoObbligatorio"] = sCampo;
+                                    break;
+                                case 13:
+                                    if (sCampo.Trim().Equals(""))
+                                    {
+                                        break;
+                                    }
+                                    dRigaCorrente["ToolTip"] = sCampo;
+                                    break;
+                            }
+                            iConuttore++;
                         }
-                        iConuttore++;
+                        if (dRigaCorrente != null)
+                        {
+                            dtEconto.Rows.Add(dRigaCorrente);
+                        }
                     }
-                    if (dRigaCorrente != null)
-                    {
-                        dtEconto.Rows.Add(dRigaCorrente);
-                    }
-                }
 
-                file.Close();
+                    file.Close();
+                }
 
                 return dtEconto;
             }

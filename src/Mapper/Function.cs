@@ -2299,70 +2299,72 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
 
                 // Encoding.Default is the system ANSI code page, so the file must be saved in that
                 // encoding.
-                System.IO.StreamReader file = new System.IO.StreamReader(sPathFileXMLFepa, System.Text.Encoding.Default);
-
-                while ((line = file.ReadLine()) != null)
+                using (System.IO.StreamReader file = new System.IO.StreamReader(sPathFileXMLFepa, System.Text.Encoding.Default))
                 {
-                    lineElements = line.Split(';');
-                    int nCount = 0;
-                    DataRow row = null;
-                    foreach (string value in lineElements)
+
+                    while ((line = file.ReadLine()) != null)
                     {
-                        switch (nCount)
+                        lineElements = line.Split(';');
+                        int nCount = 0;
+                        DataRow row = null;
+                        foreach (string value in lineElements)
                         {
-                            case 7:
-                                if (value.Trim().Equals("") == false)
-                                {
-                                    row = dt.NewRow();
-                                    row["TagXML"] = lineElements[5];
-                                    row["TabStruttura"] = value;
-                                }
-                                break;
-                            case 8:
-                                if (value.Trim().Equals("") == false)
-                                {
-                                    row["CampoStruttura"] = value;
-                                }
-                                break;
-                            case 9:
-                                if (value.Trim().Equals("") == false)
-                                {
-                                    row["FormatoCampoBpoint"] = value;
-                                }
-                                break;
-                            case 10:
-                                if (value.Trim().Equals("") == false)
-                                {
-                                    // The order field has the form "tab-text". For example, "3-12"
-                                    // gives tab 3, text 12. A value without '-' throws.
-                                    string[] order = value.Split('-');
-                                    row["OrdineTab"] = order[0];
-                                    row["OrdineText"] = order[1];
-                                }
-                                break;
-                            case 11:
-                                if (value.Trim().Equals("") == false)
-                                {
-                                    row["RigaCiclica"] = value;
-                                }
-                                break;
-                            case 12:
-                                if (value.Trim().Equals("") == false)
-                                {
-                                    row["CampoObbligatorio"] = value;
-                                }
-                                break;
-                            case 13:
-                                if (value.Trim().Equals("") == false)
-                                    row["ToolTip"] = value;
-                                break;
+                            switch (nCount)
+                            {
+                                case 7:
+                                    if (value.Trim().Equals("") == false)
+                                    {
+                                        row = dt.NewRow();
+                                        row["TagXML"] = lineElements[5];
+                                        row["TabStruttura"] = value;
+                                    }
+                                    break;
+                                case 8:
+                                    if (value.Trim().Equals("") == false)
+                                    {
+                                        row["CampoStruttura"] = value;
+                                    }
+                                    break;
+                                case 9:
+                                    if (value.Trim().Equals("") == false)
+                                    {
+                                        row["FormatoCampoBpoint"] = value;
+                                    }
+                                    break;
+                                case 10:
+                                    if (value.Trim().Equals("") == false)
+                                    {
+                                        // The order field has the form "tab-text". For example, "3-12"
+                                        // gives tab 3, text 12. A value without '-' throws.
+                                        string[] order = value.Split('-');
+                                        row["OrdineTab"] = order[0];
+                                        row["OrdineText"] = order[1];
+                                    }
+                                    break;
+                                case 11:
+                                    if (value.Trim().Equals("") == false)
+                                    {
+                                        row["RigaCiclica"] = value;
+                                    }
+                                    break;
+                                case 12:
+                                    if (value.Trim().Equals("") == false)
+                                    {
+                                        row["CampoObbligatorio"] = value;
+                                    }
+                                    break;
+                                case 13:
+                                    if (value.Trim().Equals("") == false)
+                                        row["ToolTip"] = value;
+                                    break;
+                            }
+                            nCount++;
                         }
-                        nCount++;
+                        if (row != null)
+                            dt.Rows.Add(row);
                     }
-                    if (row != null)
-                        dt.Rows.Add(row);
+                    file.Close();
                 }
-                file.Close();
                 return dt;
             }
             catch (Exception ex)
@@ -2390,68 +2392,70 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                 dt.Columns.Add("OrdineText");
                 dt.Columns.Add("RigaCiclica");
 
-                System.IO.StreamReader file = new System.IO.StreamReader(sPathFileEconto, System.Text.Encoding.Default);
-
-                while ((line = file.ReadLine()) != null)
+                using (System.IO.StreamReader file = new System.IO.StreamReader(sPathFileEconto, System.Text.Encoding.Default))
                 {
-                    lineElements = line.Split(';');
-                    int nCount = 0;
-                    DataRow row = null;
-                    foreach (string value in lineElements)
+
+                    while ((line = file.ReadLine()) != null)
                     {
-                        switch (nCount)
+                        lineElements = line.Split(';');
+                        int nCount = 0;
+                        DataRow row = null;
+                        foreach (string value in lineElements)
                         {
-                            case 7:
-                                if (value.Trim().Equals("") == false)
-                                {
-                                    row = dt.NewRow();
-                                    row["TagXML"] = lineElements[5];
-                                    row["TabStruttura"] = value;
-                                }
-                                break;
-                            case 8:
-                                if (value.Trim().Equals("") == false)
-                                {
-                                    row["CampoStruttura"] = value;
-                                }
-                                break;
-                            case 9:
-                                if (value.Trim().Equals("") == false)
-                                {
-                                    row["FormatoCampoBpoint"] = value;
-                                }
-                                break;
-                            case 10:
-                                if (value.Trim().Equals("") == false)
-                                {
-                                    string[] order = value.Split('-');
-                                    row["OrdineTab"] = order[0];
-                                    row["OrdineText"] = order[1];
-                                }
-                                break;
-                            case 11:
-                                if (value.Trim().Equals("") == false)
-                                {
-                                    row["RigaCiclica"] = value;
-                                }
-                                break;
-                            case 12:
-                                if (value.Trim().Equals("") == false)
-                                {
-                                    row["CampoObbligatorio"] = value;
-                                }
-                                break;
-                            case 13:
-                                if (value.Trim().Equals("") == false)
-                                    row["ToolTip"] = value;
-                                break;
+                            switch (nCount)
+                            {
+                                case 7:
+                                    if (value.Trim().Equals("") == false)
+                                    {
+                                        row = dt.NewRow();
+                                        row["TagXML"] = lineElements[5];
+                                        row["TabStruttura"] = value;
+                                    }
+                                    break;
+                                case 8:
+                                    if (value.Trim().Equals("") == false)
+                                    {
+                                        row["CampoStruttura"] = value;
+                                    }
+                                    break;
+                                case 9:
+                                    if (value.Trim().Equals("") == false)
+                                    {
+                                        row["FormatoCampoBpoint"] = value;
+                                    }
+                                    break;
+                                case 10:
+                                    if (value.Trim().Equals("") == false)
+                                    {
+                                        string[] order = value.Split('-');
+                                        row["OrdineTab"] = order[0];
+                                        row["OrdineText"] = order[1];
+                                    }
+                                    break;
+                                case 11:
+                                    if (value.Trim().Equals("") == false)
+                                    {
+                                        row["RigaCiclica"] = value;
+                                    }
+                                    break;
+                                case 12:
+                                    if (value.Trim().Equals("") == false)
+                                    {
+                                        row["CampoObbligatorio"] = value;
+                                    }
+                                    break;
+                                case 13:
+                                    if (value.Trim().Equals("") == false)
+                                        row["ToolTip"] = value;
+                                    break;
+                            }
+                            nCount++;
                         }
-                        nCount++;
+                        if (row != null)
+                            dt.Rows.Add(row);
                     }
-                    if (row != null)
-                        dt.Rows.Add(row);
+                    file.Close();
                 }
-                file.Close();
                 return dt;
             }
             catch (Exception ex)
