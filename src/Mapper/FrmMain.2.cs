@@ -821,7 +821,7 @@ namespace Mapper
 				sFileName += ".new";
 
 					_Registratore.Write("SalvaModello770 Scrivo il workbook sul file " + sFileName);
-					using (var fs = new FileStream(sFileName, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+					using (var fs = new FileStream(sFileName, FileMode.Create, FileAccess.ReadWrite))
 					{
 						_wb.Write(fs);
 						fs.Close();

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
 
 namespace Mapper.Tests
@@ -45,12 +46,16 @@ namespace Mapper.Tests
 
                 Aiuto.Trascina(frm, 2, sy, 0);
                 Assert.Equal("Trascinare su una cella della colonna MAPPATURA.", dialoghi.Messaggi.Single());
+                // A longer ".new" left from an earlier save must be replaced whole, not overwritten.
+                File.WriteAllBytes(Dati + ".new", new byte[1 << 20]);
                 Aiuto.Chiama(frm, "toolStripBtnSalva_Click", null, EventArgs.Empty);
                 Assert.Equal("Salvataggio terminato.", dialoghi.Messaggi.Last());
                 frm.Dispose();
 
                 Assert.Equal("salvato", File.ReadAllText(Path.Combine(_sCartella, "modello770.txt")).Trim());
                 Assert.False(File.Exists(Dati + ".new"));
+                using (ZipFile zip = new ZipFile(Dati))
+                    Assert.True(zip.TestArchive(true));
                 List<string[]> quadro = Aiuto.Leggi(Dati, "Quadro SY");
                 Assert.Equal(new[] { "MAPPATURA", "" }, quadro[0].Skip(9).ToArray());
                 Assert.Equal(new[] { "A", "0" }, quadro[1].Skip(9).ToArray());
