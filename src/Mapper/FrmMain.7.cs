@@ -442,10 +442,9 @@ namespace Mapper
                                 bool bRes = Function.ScriviFoglioRegole(this._sPathFileExcel, dtPerSalvataggio, _dtRegoleCampi, _wb);
                                 if (bRes)
                                 {
-                                    // The result file is overwritten, not appended to. It is
-                                    // written only when the rules sheet was written successfully,
-                                    // but the completion message and the reset of the modified
-                                    // flag happen either way.
+                                    // The result file is overwritten, not appended to. It, the
+                                    // completion message and the reset of the modified flag
+                                    // follow only a rules sheet written successfully.
                                     StreamWriter srw = new StreamWriter(_sPathFileEsito, false);
                                     if (nControlloRes == 3)
                                     {
@@ -457,10 +456,12 @@ namespace Mapper
                                     }
                                     srw.Flush();
                                     srw.Close();
+                                    MessageBox.Show("Salvataggio terminato.", "Mapper", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                                    _bModificato = false;
+                                    bCheck = true;
                                 }
-                                MessageBox.Show("Salvataggio terminato.", "Mapper", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                                _bModificato = false;
-                                bCheck = true;                                
+                                else
+                                    MessageBox.Show("Errore nel salvataggio.", "Mapper", MessageBoxButtons.OK, MessageBoxIcon.Error);
                             }                          
                         }
                         else
@@ -476,13 +477,17 @@ namespace Mapper
                             if (dlrRes == DialogResult.Yes)
                             {
                                 //Scrivo il foglio delle regole nel file excel specificato
-                                Function.ScriviFoglioRegole(this._sPathFileExcel, dtPerSalvataggio, _dtRegoleCampi, _wb);
-                                StreamWriter srw = new StreamWriter(_sPathFileEsito, false);
-                                srw.WriteLine("salvatoincompleto");
-                                srw.Flush();
-                                srw.Close();
-                                _bModificato = false;
-                                bCheck = true;
+                                if (Function.ScriviFoglioRegole(this._sPathFileExcel, dtPerSalvataggio, _dtRegoleCampi, _wb))
+                                {
+                                    StreamWriter srw = new StreamWriter(_sPathFileEsito, false);
+                                    srw.WriteLine("salvatoincompleto");
+                                    srw.Flush();
+                                    srw.Close();
+                                    _bModificato = false;
+                                    bCheck = true;
+                                }
+                                else
+                                    MessageBox.Show("Errore nel salvataggio.", "Mapper", MessageBoxButtons.OK, MessageBoxIcon.Error);
                             }
                         }
                     }

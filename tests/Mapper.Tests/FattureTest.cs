@@ -54,8 +54,13 @@ namespace Mapper.Tests
                 Assert.Equal("Partita IVA fornitore", Campo(frm, "Dati Fornitori", 0).Text);
                 Assert.True(FrmMain._bModificato);
 
+                // A rules sheet that cannot be written is no save: the map stays modified.
+                Directory.CreateDirectory(Excel + ".new");
                 Aiuto.Chiama(frm, "toolStripBtnSalva_Click", null, EventArgs.Empty);
-                Assert.Equal(new[] { "Salvataggio terminato." }, dialoghi.Messaggi);
+                Assert.True(FrmMain._bModificato);
+                Directory.Delete(Excel + ".new");
+                Aiuto.Chiama(frm, "toolStripBtnSalva_Click", null, EventArgs.Empty);
+                Assert.Equal(new[] { "Errore nel salvataggio.", "Salvataggio terminato." }, dialoghi.Messaggi);
                 frm.Dispose();
             }
 
