@@ -695,6 +695,7 @@ namespace Mapper
 			catch (Exception ex)
 			{
 				_Registratore.Write(string.Format("SalvaEstrattoConto " + ex.ToString(), new object[0]));
+				MessageBox.Show("Errore nel salvataggio.", "Mapper", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return false;
 			}
 		}
@@ -748,6 +749,7 @@ namespace Mapper
 			catch (Exception ex)
 			{
 				_Registratore.Write(string.Format("SalvaBilancio " + ex.ToString(), new object[0]));
+				MessageBox.Show("Errore nel salvataggio.", "Mapper", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return false;
 			}
 		}
@@ -841,6 +843,7 @@ namespace Mapper
 			catch (Exception ex)
 			{
 				_Registratore.Write(string.Format("SalvaModello770 " + ex.ToString(), new object[0]));
+				MessageBox.Show("Errore nel salvataggio.", "Mapper", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return false;
 			}
 		}

@@ -93,8 +93,9 @@ namespace Mapper
             }
             catch (Exception ex)
             {
-                // The exception is logged and swallowed; callers see only the false result.
+                // The exception is logged and shown; callers see only the false result.
                 _Registratore.Write(String.Format("SalvaEstrattoConto " + ex.ToString()));
+                MessageBox.Show("Errore nel salvataggio.", "Mapper", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
             }
         }

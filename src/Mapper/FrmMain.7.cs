@@ -501,7 +501,7 @@ namespace Mapper
                         {
                             // The header row count is read from a TextBox on the named tab. An
                             // empty box (header unticked) counts as 0; other text that is not a
-                            // number throws, and the catch then skips the save completely.
+                            // number throws, and the catch then skips the save with a message.
                             _nNumeroRigheIntestazione = control.Text.Length == 0 ? 0 : Convert.ToInt32(control.Text);
                             break;
                         }
@@ -590,6 +590,7 @@ namespace Mapper
                 // The cursor is reset here as well, because an exception skips the normal reset
                 // above.
                 Cursor.Current = Cursors.Default;
+                MessageBox.Show("Errore nel salvataggio.", "Mapper", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 

@@ -118,12 +118,15 @@ namespace Mapper.Tests
                 FrmMain frm = Apri("econti", "n");
                 CheckBox intestazione = Aiuto.Ctrl<CheckBox>(Aiuto.Tab(frm, "Movimenti"), "chkIntestazioneFoglio");
                 intestazione.Checked = true;
-                intestazione.Checked = false;
                 Aiuto.Trascina(frm, 0, Campo(frm, "Movimenti", "20"));
                 Aiuto.Trascina(frm, 2, Campo(frm, "Movimenti", "22"));
                 Aiuto.Trascina(frm, 5, Campo(frm, "Movimenti", "33"));
+                // A count that is not a number saves nothing, and says so.
+                Aiuto.Ctrl<TextBox>(Aiuto.Tab(frm, "Movimenti"), "txtNumeroRigheIntestazione").Text = "tre";
                 Aiuto.Chiama(frm, "toolStripBtnSalva_Click", null, EventArgs.Empty);
-                Assert.Equal(new[] { "Salvataggio terminato." }, dialoghi.Messaggi);
+                intestazione.Checked = false;
+                Aiuto.Chiama(frm, "toolStripBtnSalva_Click", null, EventArgs.Empty);
+                Assert.Equal(new[] { "Errore nel salvataggio.", "Salvataggio terminato." }, dialoghi.Messaggi);
                 frm.Dispose();
                 Assert.Equal(new[] { "", "", "", "", "Si", "0" }, Aiuto.Leggi(Path.Combine(_sCartella, "econti.xlsx"), "Rules")[1]);
             }
