@@ -373,9 +373,9 @@ namespace Mapper
             _TmpGridSelezionata.Rows[_TmpGridSelezionata.SelectedRows[0].Index].Cells[_TmpGridSelezionata.ColumnCount - 1].Value = "";
             _TmpGridSelezionata.Rows[_TmpGridSelezionata.SelectedRows[0].Index].DefaultCellStyle.BackColor = System.Drawing.Color.White;
             _bModificato = true;
-            // The Excel column is looked up by the mapped name. If that column does not exist, the
-            // indexer returns null and this line throws.
-            dataGridViewExcel.Columns[sCampoOrigine].DefaultCellStyle.BackColor = System.Drawing.Color.White;
+            // The Excel column is looked up by the mapped name; the sheet shown now may lack it.
+            if (dataGridViewExcel.Columns[sCampoOrigine] != null)
+                dataGridViewExcel.Columns[sCampoOrigine].DefaultCellStyle.BackColor = System.Drawing.Color.White;
         }
     }
 }

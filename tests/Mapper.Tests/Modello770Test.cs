@@ -78,9 +78,15 @@ namespace Mapper.Tests
                     frm.Dispose();
                 }
 
-                // "Elimina Mappatura" alone is a change: leaving asks to save it.
+                // "Elimina Mappatura" alone is a change: leaving asks to save it. The row is mapped
+                // from the Quadro SY sheet and deleted with Compensi shown, which has no column I.
                 frm = Aiuto.Apri(Dati, Quadri, "m", "modello770");
+                ComboBox foglio = Aiuto.Ctrl<ComboBox>(Aiuto.Tab(frm, "Parametri"), "cmbSelFoglioModello770");
+                foglio.Text = "Quadro SY";
                 sy = Quadro(frm, "Quadro SY");
+                Aiuto.Trascina(frm, 8, sy, 2);
+                Assert.Equal("I", sy[9, 2].Value);
+                foglio.Text = "Compensi";
                 Rectangle cella = sy.GetCellDisplayRectangle(9, 2, false);
                 Aiuto.Chiama(frm, "tmpDataGrid_CellMouseDown", sy, new DataGridViewCellMouseEventArgs(9, 2, 2, 2, new MouseEventArgs(MouseButtons.Right, 1, cella.X + 2, cella.Y + 2, 0)));
                 sy.Rows[2].ContextMenuStrip.Close();
