@@ -387,14 +387,13 @@ namespace Mapper
                 col = 1;
                 c = 4;
                 indice_txt = 0;
-                // Same placement as the ledger tab: Save at (210, 250). Here Save is added
-                // whatever _sTipoOperazione holds, whereas the ledger and VAT tabs add it only in
-                // mode "M".
+                // Same placement as the ledger tab: Save at (210, 250). Here Save is added in
+                // modes "N" and "M" alike, but hidden in view mode "V", as the toolbar Save is.
                 btn.Location = new Point(col * ll + 5, 40 + (c + indice_txt) * 55 - 10);
                 btn.Size = new Size(i, 30);
                 btn.UseVisualStyleBackColor = true;
                 btn.BackColor = SystemColors.Control;
-                btn.Visible = true;
+                btn.Visible = _sTipoOperazione.ToUpper().CompareTo("V") != 0;
                 // Shares btnCampoStruttura_Click with Exit. The Names "btnsalvabilancio" and
                 // "btnescibilancio" identify each button.
                 btn.Click += new EventHandler(this.btnCampoStruttura_Click);

@@ -91,6 +91,7 @@ namespace Mapper.Tests
                 frm = Apri("v");
                 Assert.Equal("C", Campo(frm, "32").Text);
                 Aiuto.VerificaSolaLettura(frm);
+                Assert.False(Aiuto.Ctrl<Button>(Aiuto.Mostra(frm, "Bilancio"), "btnsalvabilancio").Visible);
                 frm.Dispose();
             }
         }
