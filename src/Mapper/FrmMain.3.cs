@@ -174,9 +174,9 @@ namespace Mapper
                                     // in questo caso segnala che non ci sono regole e quindi il bottone associato al controllo è impostato "senza regole"
                                     string sNomeTextCorrente = ((TextBox)C).Name.ToString();
                                     int iInizio = ((TextBox)C).Name.Length;
-                                    // This branch always takes the last two characters, unlike the
-                                    // three-or-two logic used when rules exist.
-                                    string sNomeBottoneCorrente = sNomeTextCorrente.Substring(iInizio - 2);
+                                    // Same three-or-two suffix logic as when rules exist.
+                                    int iColonnaXls;
+                                    string sNomeBottoneCorrente = sNomeTextCorrente.Substring(int.TryParse(sNomeTextCorrente.Substring(iInizio - 3), out iColonnaXls) ? iInizio - 3 : iInizio - 2);
                                     Button BtnRegola = (Button)(TabCorrente.Controls["btnregola" + sNomeBottoneCorrente]);
                                     if (BtnRegola != null)
                                     {

@@ -97,6 +97,31 @@ namespace Mapper.Tests
         }
 
         [Fact]
+        public void RegolaToltaDalDecimoCampoNeSpegneIlBottone()
+        {
+            // Eight more fields on row 3 give the eleventh field, index 10, the name "310".
+            File.AppendAllLines(Path.Combine(_sCartella, "struttura_bilancio.txt"), Enumerable.Range(2, 8).Select(k => (k + 3) + ";BI;1;;;Bilancio.Campo" + k + ";;Bilancio;Campo " + k + ";testo;1-300" + k + ";;;Campo " + k));
+            Action<Form> regola = f =>
+            {
+                Aiuto.Campo<ComboBox>(f, "cmbColonnaRegola").SelectedIndex = 1;
+                Aiuto.Campo<TextBox>(f, "txtValore1").Text = "Cassa contanti";
+                Aiuto.Chiama(f, "btnSalva_Click", null, EventArgs.Empty);
+            };
+            using (new Dialoghi(null, regola))
+            {
+                FrmMain frm = Apri("n");
+                Aiuto.Mostra(frm, "Bilancio");
+                Aiuto.Trascina(frm, 1, Campo(frm, "310"));
+                Button btnRegola = Aiuto.Ctrl<Button>(Aiuto.Tab(frm, "Bilancio"), "btnregola310");
+                Aiuto.Chiama(frm, "btnRegola_Click", btnRegola, EventArgs.Empty);
+                Assert.Equal("Bilancio.Campo9|presente", btnRegola.Tag);
+                Aiuto.Chiama(frm, "btnCampoStruttura_Click", Aiuto.Ctrl<Button>(Aiuto.Tab(frm, "Bilancio"), "btncampostruttura310"), EventArgs.Empty);
+                Assert.Equal("Bilancio.Campo9|assente", btnRegola.Tag);
+                frm.Dispose();
+            }
+        }
+
+        [Fact]
         public void BilancioSenzaSaldoFinaleNonSalva()
         {
             using (Dialoghi dialoghi = new Dialoghi())
