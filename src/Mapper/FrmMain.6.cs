@@ -359,8 +359,7 @@ namespace Mapper
 
                                         // The character before the last in the control name must
                                         // equal the expected row number, e.g. "txtImporto21"
-                                        // matches row 2. nNumeroRiga is not reset per tab or
-                                        // section, so it keeps counting across them.
+                                        // matches row 2. nNumeroRiga restarts with each section.
                                         if (strControllo.CompareTo(strControlloNomeSezione) == 0)
                                         {
                                             //controllo che il campo corrisponda al tag e che il penultimo carattere
@@ -427,10 +426,11 @@ namespace Mapper
                                         else
                                         {
                                             // First row of a new section is not written here; it
-                                            // only sets the section and the row count, then falls
-                                            // through to the plain match below.
+                                            // only sets the section and restarts the row count,
+                                            // then falls through to the plain match below, which
+                                            // fills row 1, so row 2 is the next one expected.
                                             strControlloNomeSezione = strControllo;
-                                            nNumeroRiga += 1;
+                                            nNumeroRiga = 2;
                                         }
                                         
                                         
