@@ -517,8 +517,7 @@ namespace Mapper
                                 if (strTag.ToLower().CompareTo("selezione tipo fattura") == 0)
                                 {
                                     // Same invoice-type handling as on Parametri, for a combo
-                                    // placed on another tab; without a 2.0 sheet this copy always
-                                    // sets "Vendite" instead of inferring.
+                                    // placed on another tab, inference included.
                                     if (_bFoglioRulesVer2_0)
                                     {                                        
                                         ((ComboBox)ctrl).Text = dtValori.Rows[0].ItemArray[9].ToString();
@@ -563,7 +562,26 @@ namespace Mapper
                                     }
                                     else
                                     {
-                                        ((ComboBox)ctrl).Text = "Vendite";
+                                        //il controllo deve essere fatto su cessionaro e committente
+                                        foreach (DataRow dr in dtValori.Rows)
+                                        {
+                                            if (dr.ItemArray[2].ToString().Contains("CessionarioCommittente.DatiAnagrafici.IdFiscaleIVA.IdCodice") || dr.ItemArray[2].ToString().Contains("CessionarioCommittente.DatiAnagrafici.CodiceFiscale"))
+                                            {
+                                                if (Convert.ToInt32(dr.ItemArray[0].ToString()) > 0)
+                                                {
+                                                    ((ComboBox)ctrl).Text = "Vendite";
+                                                    break;
+                                                }
+                                            }
+                                            if (dr.ItemArray[2].ToString().Contains("CedentePrestatore.DatiAnagrafici.IdFiscaleIVA.IdCodice") || dr.ItemArray[2].ToString().Contains("CedentePrestatore.DatiAnagrafici.CodiceFiscale"))
+                                            {
+                                                if (Convert.ToInt32(dr.ItemArray[0].ToString()) > 0)
+                                                {
+                                                    ((ComboBox)ctrl).Text = "Acquisti";
+                                                    break;
+                                                }
+                                            }
+                                        }
                                     }
                                     _Registratore.Write("\t\t Assegno valore " + ((ComboBox)ctrl).Text.ToString() + " a " + ((ComboBox)ctrl).Name.ToString() + " tab " + tpage.Name.ToString());
                                 }
