@@ -607,9 +607,9 @@ namespace Mapper
                     if (!_r.Cells[col].Value.ToString().Equals("") && !_r.Cells[col].Value.ToString().ToUpper().Equals("MAPPATURA"))
                     {
                         _r.DefaultCellStyle.BackColor = Color.LightGreen;
-                        // If the stored name does not match a source column, the indexer returns
-                        // null and the exception ends the loop through the catch.
-                        dataGridViewExcel.Columns[_r.Cells[col].Value.ToString()].DefaultCellStyle.BackColor = Color.LightBlue;
+                        // A stored name that matches no source column colours nothing.
+                        if (dataGridViewExcel.Columns[_r.Cells[col].Value.ToString()] != null)
+                            dataGridViewExcel.Columns[_r.Cells[col].Value.ToString()].DefaultCellStyle.BackColor = Color.LightBlue;
                     }
                 }
             }
@@ -672,12 +672,10 @@ namespace Mapper
                         {
                             // For 770 the column index is added as the sample. A column already
                             // coloured light blue, that is already mapped, gives a null payload,
-                            // so no new drag box is set.
+                            // and the drag box is reset below.
                             valueFromMouseDown += info.ColumnIndex.ToString();
                             if (dataGridViewExcel.Columns[info.ColumnIndex].DefaultCellStyle.BackColor == Color.LightBlue)
                             {
-                                // Null leaves dragBoxFromMouseDown at its previous value, so a box
-                                // left from an earlier press can still start a drag carrying null.
                                 valueFromMouseDown = null;
                             }
                         }
@@ -736,6 +734,11 @@ namespace Mapper
                         // at the center of the rectangle.
                         dragBoxFromMouseDown = new Rectangle(new Point(e.X - (dragSize.Width / 2),
                                                                     e.Y - (dragSize.Height / 2)), dragSize);
+                    }
+                    else
+                    {
+                        // No payload, no drag: a box left from an earlier press must not start one.
+                        dragBoxFromMouseDown = Rectangle.Empty;
                     }
                 }
                 else
