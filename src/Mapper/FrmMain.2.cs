@@ -58,6 +58,7 @@ namespace Mapper
 		private string _sNomeFoglioDatiClienti;
 		private object valueFromMouseDown;
 		private Rectangle dragBoxFromMouseDown;
+		private Font _fontIntestazione;
 		private DataGridView _TmpGridSelezionata;
 		private ComboBox cmbTipoFattura;
 		private TabPage _TabPageDatiCliente;

@@ -261,9 +261,10 @@ namespace Mapper
                 // the tab's top-left corner in both branches so the two styles line up.
                 if (e.Index == this.tabCtrlStruttura.SelectedIndex)
                 {
-                    // A new bold Font is created on every draw and is never disposed.
-                    e.Graphics.DrawString(tabCtrlStruttura.TabPages[e.Index].Text,
-                        new Font(tabCtrlStruttura.Font, FontStyle.Bold), Brushes.Black, new PointF(e.Bounds.X + 3, e.Bounds.Y + 3));
+                    // The bold Font is disposed once the title is drawn.
+                    using (Font fontGrassetto = new Font(tabCtrlStruttura.Font, FontStyle.Bold))
+                        e.Graphics.DrawString(tabCtrlStruttura.TabPages[e.Index].Text,
+                            fontGrassetto, Brushes.Black, new PointF(e.Bounds.X + 3, e.Bounds.Y + 3));
                 }
                 else
                 {

@@ -532,14 +532,16 @@ namespace Mapper
 
         private void dataGridViewExcel_CellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
         {
-            // Rows above _nNumeroRigheIntestazione are header rows and are drawn bold at 12pt. A
-            // new Font is created on every formatting call.
+            // Rows above _nNumeroRigheIntestazione are header rows and are drawn bold at 12pt. The
+            // Font is created on the first formatting call and kept for the later ones.
             if (e.RowIndex < _nNumeroRigheIntestazione)
             {
-                e.CellStyle.Font = new Font(
+                if (_fontIntestazione == null)
+                    _fontIntestazione = new Font(
                         dataGridViewExcel.DefaultCellStyle.Font.FontFamily,
                         12,
                         FontStyle.Bold);
+                e.CellStyle.Font = _fontIntestazione;
             }
         }
 
