@@ -274,8 +274,8 @@ namespace Mapper
         private void tmpDataGrid_DragDrop(object sender, System.Windows.Forms.DragEventArgs e)
         {
             string str = e.Data.GetData(typeof(string)) as string;
-            // The dragged string is expected as "column|value". Without a '|' strpar has one
-            // element and strpar[1] throws below.
+            // Only the "column|value" text of a grid column is taken; a file or other text is not.
+            if (str == null || str.IndexOf('|') < 0) return;
             string[] strpar = str.Split('|');
             Point point = ((System.Windows.Forms.DataGridView)sender).PointToClient(new Point(e.X, e.Y));
             System.Windows.Forms.DataGridView.HitTestInfo hitTestInfo = ((System.Windows.Forms.DataGridView)sender).HitTest(point.X, point.Y);
@@ -352,7 +352,10 @@ namespace Mapper
                             CellSelezionata.Selected = true;
                         }
                         // A new context menu is built on every right-click and attached to the
-                        // row. The grid clicked is remembered for cut_Click.
+                        // row, in place of the old one, which is disposed. The grid clicked is
+                        // remembered for cut_Click.
+                        if ((sender as DataGridView).Rows[e.RowIndex].ContextMenuStrip != null)
+                            (sender as DataGridView).Rows[e.RowIndex].ContextMenuStrip.Dispose();
                         System.Windows.Forms.ContextMenuStrip mnuStrip = new System.Windows.Forms.ContextMenuStrip();
                         (sender as DataGridView).Rows[e.RowIndex].ContextMenuStrip = mnuStrip;
                         mnuStrip.Items.Add("&Elimina Mappatura", imgList.Images[0], new EventHandler(cut_Click));
