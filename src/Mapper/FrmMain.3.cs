@@ -220,8 +220,10 @@ namespace Mapper
                     dtStruttura = dv.ToTable();
                 }
 
-                // prima azzera per evitare sovrapposizioni
+                // prima azzera per evitare sovrapposizioni, poi libera le pagine tolte
+                System.Collections.ArrayList tabVecchie = new System.Collections.ArrayList(tabCtrlStruttura.TabPages);
                 tabCtrlStruttura.TabPages.Clear();
+                foreach (TabPage tabVecchia in tabVecchie) tabVecchia.Dispose();
 
                 foreach (DataRow drRigaCorrente in dtStruttura.Rows)
                 {
@@ -465,7 +467,7 @@ namespace Mapper
 
 
                         string sToolTip = drRiga[0].ItemArray[5].ToString();
-                        ToolTip statusTip = new ToolTip();
+                        ToolTip statusTip = new ToolTip(components);
 
                         statusTip.BackColor = SystemColors.Info;
                         statusTip.AutomaticDelay = COL_NOME_FOGLIO_FATTURE;
@@ -505,7 +507,7 @@ namespace Mapper
                         btnEliminaNuovo.Location = new Point(nLungCtrl + COL_NOME_FOGLIO_CLIENTI + (iColonna * nColonna), 40 + ((iRiga + nRigheSalt) * 55));
                         btnEliminaNuovo.Size = new System.Drawing.Size(17, 20);
 
-                        statusTip = new ToolTip();
+                        statusTip = new ToolTip(components);
                         statusTip.BackColor = SystemColors.Info;
                         statusTip.AutomaticDelay = COL_NOME_FOGLIO_FATTURE;
                         statusTip.AutoPopDelay = 10000;

@@ -26,9 +26,11 @@ namespace Mapper
                 // A null dtStruttura throws on this line. The catch only logs it, so nothing on
                 // the tab control changes.
                 _Registratore.Write("ConfiguraTabStrutturaModello770 entro righe "+ dtStruttura.Rows.Count.ToString());
-                // All pages are removed first, so each call rebuilds Parametri and the structure
-                // tabs from scratch.
+                // All pages are removed and disposed first, so each call rebuilds Parametri and
+                // the structure tabs from scratch.
+                System.Collections.ArrayList tabVecchie = new System.Collections.ArrayList(tabCtrlStruttura.TabPages);
                 tabCtrlStruttura.TabPages.Clear();
+                foreach (TabPage tabVecchia in tabVecchie) tabVecchia.Dispose();
                 //---------------------------------------------------------
                 // TAB DEI PARAMETRI
                 //---------------------------------------------------------
