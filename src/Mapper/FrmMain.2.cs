@@ -663,7 +663,11 @@ namespace Mapper
 						// saved. Any other value returns false here without a message.
 						if ((iOkControlliCampiObbligatori == 3) || (iOkControlliCampiObbligatori == 1))
 						{
-							Function.ScriviFoglioRegoleEstrattiConti(_sPathFileExcel, dtDati, _wb);
+							if (Function.ScriviFoglioRegoleEstrattiConti(_sPathFileExcel, dtDati, _wb) == false)
+							{
+								MessageBox.Show("Errore nel salvataggio.", "Mapper", MessageBoxButtons.OK, MessageBoxIcon.Error);
+								return false;
+							}
 
 
 							StreamWriter sw;
@@ -720,7 +724,11 @@ namespace Mapper
 
 						if ((iOkControlloCampiObbligatori == 3) || (iOkControlloCampiObbligatori == 1))
 						{
-							Bilancio.ScriviFoglioRegoleBilancio(_sPathFileExcel, dtDati, _dtRegoleCampi, _wb);
+							if (Bilancio.ScriviFoglioRegoleBilancio(_sPathFileExcel, dtDati, _dtRegoleCampi, _wb) == false)
+							{
+								MessageBox.Show("Errore nel salvataggio.", "Mapper", MessageBoxButtons.OK, MessageBoxIcon.Error);
+								return false;
+							}
 
 
 							StreamWriter sw;

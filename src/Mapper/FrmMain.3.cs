@@ -50,8 +50,12 @@ namespace Mapper
                         if (iTentativi == 3 || iTentativi == 1)
                         {
                             // The rules sheet is written first, so the outcome file reports a save
-                            // only after this call has returned without throwing.
-                            Function.ScriviFoglioRegoleEstrattiConti(_sPathFileExcel, dtStruttura, _wb);
+                            // only after it has been written.
+                            if (Function.ScriviFoglioRegoleEstrattiConti(_sPathFileExcel, dtStruttura, _wb) == false)
+                            {
+                                MessageBox.Show("Errore nel salvataggio.", "Mapper", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                return false;
+                            }
 
                             // scrive un file (il percorso è passato da riga di comando) in cui sarà scritto salvataggio effettuato
                             StreamWriter SWEsito = new StreamWriter(_sPathFileEsito, false);

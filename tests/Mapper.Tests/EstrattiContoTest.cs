@@ -125,8 +125,13 @@ namespace Mapper.Tests
                 Aiuto.Ctrl<TextBox>(Aiuto.Tab(frm, "Movimenti"), "txtNumeroRigheIntestazione").Text = "tre";
                 Aiuto.Chiama(frm, "toolStripBtnSalva_Click", null, EventArgs.Empty);
                 intestazione.Checked = false;
+                // A rules sheet that cannot be written is no save either.
+                Directory.CreateDirectory(Path.Combine(_sCartella, "econti.xlsx.new"));
                 Aiuto.Chiama(frm, "toolStripBtnSalva_Click", null, EventArgs.Empty);
-                Assert.Equal(new[] { "Errore nel salvataggio.", "Salvataggio terminato." }, dialoghi.Messaggi);
+                Assert.True(FrmMain._bModificato);
+                Directory.Delete(Path.Combine(_sCartella, "econti.xlsx.new"));
+                Aiuto.Chiama(frm, "toolStripBtnSalva_Click", null, EventArgs.Empty);
+                Assert.Equal(new[] { "Errore nel salvataggio.", "Errore nel salvataggio.", "Salvataggio terminato." }, dialoghi.Messaggi);
                 frm.Dispose();
                 Assert.Equal(new[] { "", "", "", "", "Si", "0" }, Aiuto.Leggi(Path.Combine(_sCartella, "econti.xlsx"), "Rules")[1]);
             }
