@@ -96,7 +96,7 @@ namespace Mapper
 
                 // The sheet list is read before any branch runs, because "N" always takes the
                 // first sheet and FATTURE takes the second sheet for customers. An empty workbook
-                // makes Rows[0] throw, and the catch below swallows it.
+                // makes Rows[0] throw, and the catch below reports it and exits.
                 _dtSheetName = Function.NomeFogli(_sPathFileExcel, _wb);
 
                 Application.DoEvents();
@@ -480,6 +480,8 @@ namespace Mapper
             {
                 Cursor.Current = Cursors.Default;
                 _Registratore.Write("FrmMain_Load " + ex.ToString());
+                MessageBox.Show("Errore nella lettura del file " + _sPathFileExcel, "Mapper", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                Application.Exit();
             }
         }
 
@@ -686,7 +688,8 @@ namespace Mapper
                     {
                         // For invoices with a blank first cell, the first non-blank cell from the
                         // top is the label. The sample is the next non-blank cell at or past the
-                        // header rows. An all-blank column runs past the last row and throws.
+                        // header rows. An all-blank column runs past the last row and throws, and
+                        // then no drag starts.
                         if (dataGridViewExcel.Rows[0].Cells[info.ColumnIndex].Value.ToString().Equals(""))
                         {
                             int i = 0;
@@ -752,6 +755,8 @@ namespace Mapper
             catch (Exception ex)
             {
                 _Registratore.Write(string.Format("dataGridViewExcel_MouseDown " + ex.ToString()));
+                // A press that built no payload starts no drag.
+                dragBoxFromMouseDown = Rectangle.Empty;
             }
         }
 
