@@ -145,6 +145,16 @@ namespace Mapper.Tests
             wb.GetCreationHelper().CreateFormulaEvaluator().EvaluateFormulaCell(cella);
         }
 
+        /// <summary>
+        /// The workbook is whole: its zip directory, read from the end of the file, matches its
+        /// entries. NPOI reading from a stream accepts a file with an old tail left after it.
+        /// </summary>
+        public static void VerificaZip(string sPath)
+        {
+            using (ICSharpCode.SharpZipLib.Zip.ZipFile zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(sPath))
+                Assert.True(zip.TestArchive(true));
+        }
+
         /// <summary>The sheet as text, row by row; null when the workbook has no such sheet.</summary>
         public static List<string[]> Leggi(string sPath, string sFoglio)
         {

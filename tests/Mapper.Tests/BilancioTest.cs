@@ -4,7 +4,6 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
 
 namespace Mapper.Tests
@@ -59,8 +58,7 @@ namespace Mapper.Tests
                 Assert.True(btnRegola.Visible);
                 // The rule comes after a first save: the second save of the session must write it.
                 Aiuto.Chiama(frm, "toolStripBtnSalva_Click", null, EventArgs.Empty);
-                using (ZipFile zip = new ZipFile(Excel))
-                    Assert.True(zip.TestArchive(true));
+                Aiuto.VerificaZip(Excel);
                 Aiuto.Chiama(frm, "btnRegola_Click", btnRegola, EventArgs.Empty);
                 Assert.Equal(new[] { "A", "B", "C" }, colonne);
                 Aiuto.Chiama(frm, "toolStripBtnSalva_Click", null, EventArgs.Empty);

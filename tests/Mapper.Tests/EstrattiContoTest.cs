@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
 
 namespace Mapper.Tests
@@ -104,8 +103,7 @@ namespace Mapper.Tests
                 // The second template is shorter than the first: it must replace it whole, so that
                 // its zip directory, read from the end of the file, is the new one.
                 string sTemplate = Path.Combine(_sCartella, "econti_template.xlsx");
-                using (ZipFile zip = new ZipFile(sTemplate))
-                    Assert.True(zip.TestArchive(true));
+                Aiuto.VerificaZip(sTemplate);
                 Assert.DoesNotContain(Aiuto.Leggi(sTemplate, "Rules"), r => r.Contains("EstrattoConto.Movimenti.DataValuta"));
             }
         }

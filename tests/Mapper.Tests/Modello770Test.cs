@@ -4,7 +4,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
 
 namespace Mapper.Tests
@@ -54,8 +53,7 @@ namespace Mapper.Tests
 
                 Assert.Equal("salvato", File.ReadAllText(Path.Combine(_sCartella, "modello770.txt")).Trim());
                 Assert.False(File.Exists(Dati + ".new"));
-                using (ZipFile zip = new ZipFile(Dati))
-                    Assert.True(zip.TestArchive(true));
+                Aiuto.VerificaZip(Dati);
                 List<string[]> quadro = Aiuto.Leggi(Dati, "Quadro SY");
                 Assert.Equal(new[] { "MAPPATURA", "" }, quadro[0].Skip(9).ToArray());
                 Assert.Equal(new[] { "A", "0" }, quadro[1].Skip(9).ToArray());
