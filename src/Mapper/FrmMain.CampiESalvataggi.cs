@@ -377,10 +377,9 @@ namespace Mapper
 							TabPage tpCorpo = tabCtrlStruttura.TabPages["Corpo"];
 							foreach (System.Windows.Forms.Control obj in tpCorpo.Controls)
 							{
-								// COL_PRIMO_ULTIMO (11) is the length of "btnaggiungi", so this
-								// compares only the name prefix. While invoices span several rows,
+								// Only the "btnaggiungi" name prefix is compared. While invoices span several rows,
 								// every add-row button on the Corpo tab is hidden.
-								if ((obj as Button != null) && (((Button)obj).Name.Substring(0, COL_PRIMO_ULTIMO).ToLower().CompareTo("btnaggiungi") == 0))
+								if ((obj as Button != null) && (((Button)obj).Name.Substring(0, 11).ToLower().CompareTo("btnaggiungi") == 0))
 									((Button)obj).Visible = false;
 							}
 
@@ -406,7 +405,7 @@ namespace Mapper
 							TabPage tpCorpo = tabCtrlStruttura.TabPages["Corpo"];
 							foreach (System.Windows.Forms.Control obj in tpCorpo.Controls)
 							{
-								if ((obj as Button != null) && (((Button)obj).Name.Substring(0, COL_PRIMO_ULTIMO).ToLower().CompareTo("btnaggiungi") == 0))
+								if ((obj as Button != null) && (((Button)obj).Name.Substring(0, 11).ToLower().CompareTo("btnaggiungi") == 0))
 									((Button)obj).Visible = true;
 							}
 
@@ -496,9 +495,7 @@ namespace Mapper
 
 							ToolTip toolTip = new ToolTip();
 							toolTip.BackColor = SystemColors.Info;
-							// COL_NOME_FOGLIO_FATTURE (10) is reused here as the tooltip delay in
-							// milliseconds.
-							toolTip.AutomaticDelay = COL_NOME_FOGLIO_FATTURE;
+							toolTip.AutomaticDelay = 10;
 							toolTip.AutoPopDelay = 10000;
 							toolTip.UseFading = true;
 							toolTip.UseAnimation = true;
@@ -584,7 +581,7 @@ namespace Mapper
 					#region controlli campo ID fattura
 					ToolTip toolTip = new ToolTip();
 					toolTip.BackColor = SystemColors.Info;
-					toolTip.AutomaticDelay = COL_NOME_FOGLIO_FATTURE;
+					toolTip.AutomaticDelay = 10;
 					toolTip.AutoPopDelay = 10000;
 					toolTip.UseFading = true;
 					toolTip.UseAnimation = true;

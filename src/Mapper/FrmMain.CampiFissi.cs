@@ -37,9 +37,7 @@ namespace Mapper
                 cbx.Tag = "Presenza intestazione";
 
                 cbx.Size = new Size(155, 20);
-                // The x position reuses COL_NOME_FOGLIO_FATTURE, so moving that constant shifts
-                // this checkbox on the ledger, balance and VAT tabs alike.
-                cbx.Location = new Point(COL_NOME_FOGLIO_FATTURE, 20);
+                cbx.Location = new Point(10, 20);
                 cbx.CheckedChanged += new System.EventHandler(this.checkBox1_CheckedChanged);
                 cbx.Click += new System.EventHandler(this.checkBox1_Click);
 
@@ -221,7 +219,7 @@ namespace Mapper
                 cbx.Size = new Size(155, 20);
                 // On the balance tab the checkbox sits at y = 45 instead of 20. The first row, y
                 // 10 to 14, holds the sheet selector and the two extra checkboxes.
-                cbx.Location = new Point(COL_NOME_FOGLIO_FATTURE, 45);
+                cbx.Location = new Point(10, 45);
                 cbx.CheckedChanged += new System.EventHandler(this.checkBox1_CheckedChanged);
                 cbx.Click += new System.EventHandler(this.checkBox1_Click);
 
@@ -479,7 +477,7 @@ namespace Mapper
                 cbx.Tag = "Presenza intestazione";
 
                 cbx.Size = new Size(155, 20);
-                cbx.Location = new Point(COL_NOME_FOGLIO_FATTURE, 20);
+                cbx.Location = new Point(10, 20);
                 cbx.CheckedChanged += new System.EventHandler(this.checkBox1_CheckedChanged);
                 cbx.Click += new System.EventHandler(this.checkBox1_Click);
 

@@ -78,11 +78,9 @@ namespace Mapper
                                                         strNomeControlloStruttura = strNomeControlloStruttura.Substring(0, strNomeControlloStruttura.Length - 1);
                                                         strNomeControlloStruttura += nIndice.ToString();
                                                         strNomeControlloStruttura = strNomeControlloStruttura.ToLower();
-                                                        // COL_PRIMO_ULTIMO is used as a length: the first
-                                                        // COL_PRIMO_ULTIMO characters must equal
-                                                        // "btnaggiungi". A button name shorter than that
-                                                        // throws.
-                                                        if (((Button)ctrl).Name.ToLower().CompareTo(strNomeControlloStruttura) == 0 && ((Button)ctrl).Name.Substring(0, COL_PRIMO_ULTIMO).ToLower().CompareTo("btnaggiungi") == 0)
+                                                        // The first 11 characters must equal "btnaggiungi".
+                                                        // A button name shorter than that throws.
+                                                        if (((Button)ctrl).Name.ToLower().CompareTo(strNomeControlloStruttura) == 0 && ((Button)ctrl).Name.Substring(0, 11).ToLower().CompareTo("btnaggiungi") == 0)
                                                         {
                                                             _Registratore.Write("\t Aggiungo riga ciclica " + ctrl.Name.ToString() + " tab " + tbPage.Name.ToString());
                                                             // Adding the row creates new controls on the page;
@@ -629,7 +627,7 @@ namespace Mapper
                                     // With invoices on several rows the add buttons are hidden,
                                     // because repeated data then comes from separate spreadsheet
                                     // rows.
-                                    if(((Button)ctrl).Name.Substring(0,COL_PRIMO_ULTIMO).ToLower().CompareTo("btnaggiungi") == 0 && _bFattureSuPiuRighe)
+                                    if(((Button)ctrl).Name.Substring(0,11).ToLower().CompareTo("btnaggiungi") == 0 && _bFattureSuPiuRighe)
                                     {
                                         ((Button)ctrl).Visible = false;
                                         _Registratore.Write("\t\t Nascondo il bottone " + ((Button)ctrl).Name.ToString() );

@@ -474,7 +474,7 @@ namespace Mapper
                         ToolTip statusTip = new ToolTip(components);
 
                         statusTip.BackColor = SystemColors.Info;
-                        statusTip.AutomaticDelay = COL_NOME_FOGLIO_FATTURE;
+                        statusTip.AutomaticDelay = 10;
                         statusTip.AutoPopDelay = 10000;
                         statusTip.UseFading = true;
                         statusTip.UseAnimation = true;
@@ -508,12 +508,12 @@ namespace Mapper
                         btnEliminaNuovo.ImageList = imgList;
                         // The delete button starts hidden and sits just to the right of the text
                         // box in the same grid cell.
-                        btnEliminaNuovo.Location = new Point(nLungCtrl + COL_NOME_FOGLIO_CLIENTI + (iColonna * nColonna), 40 + ((iRiga + nRigheSalt) * 55));
+                        btnEliminaNuovo.Location = new Point(nLungCtrl + 12 + (iColonna * nColonna), 40 + ((iRiga + nRigheSalt) * 55));
                         btnEliminaNuovo.Size = new System.Drawing.Size(17, 20);
 
                         statusTip = new ToolTip(components);
                         statusTip.BackColor = SystemColors.Info;
-                        statusTip.AutomaticDelay = COL_NOME_FOGLIO_FATTURE;
+                        statusTip.AutomaticDelay = 10;
                         statusTip.AutoPopDelay = 10000;
                         statusTip.UseFading = true;
                         statusTip.UseAnimation = true;
