@@ -181,7 +181,7 @@ namespace Mapper
                                                     // 79.99999999 gives 80, while index 14 keeps 14
                                                     // digits. General (index 0) is not rounded. Math.Round
                                                     // without a mode rounds halves to even.
-                                                    dbNumeroCol = Math.Round(dbNumeroCol, (int)style.DataFormat);
+                                                    dbNumeroCol = Math.Round(dbNumeroCol, style.DataFormat);
                                                 }
 
                                                 dRowCorrente[j] = dbNumeroCol.ToString();

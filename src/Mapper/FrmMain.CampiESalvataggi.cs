@@ -201,7 +201,7 @@ namespace Mapper
 			}//try
 			catch (Exception ex)
 			{
-				_Registratore.Write(string.Format("btnRegola_Click " + ex.ToString(), new object[0]));
+				_Registratore.Write(string.Format("btnRegola_Click " + ex.ToString()));
 			}
 		}//btnRegola_Click
 
@@ -320,7 +320,7 @@ namespace Mapper
 			}//try
 			catch (Exception ex)
 			{
-				_Registratore.Write(string.Format("btnCampoStruttura_Click " + ex.ToString(), new object[0]));
+				_Registratore.Write(string.Format("btnCampoStruttura_Click " + ex.ToString()));
 			}
 		}//btnCampoStruttura_Click
 
@@ -417,7 +417,7 @@ namespace Mapper
 			}//try
 			catch (Exception ex)
 			{
-				_Registratore.Write(string.Format("checkBox1_CheckedChanged " + ex.ToString(), new object[0]));
+				_Registratore.Write(string.Format("checkBox1_CheckedChanged " + ex.ToString()));
 			}
 		}//checkBox1_CheckedChanged
 
@@ -548,7 +548,7 @@ namespace Mapper
 			}
 			catch (Exception ex)
 			{
-				_Registratore.Write(string.Format("btnAggiugiRiga_Click " + ex.ToString(), new object[0]));
+				_Registratore.Write(string.Format("btnAggiugiRiga_Click " + ex.ToString()));
 			}
 		}//btnAggiugiRiga_Click
 
@@ -636,7 +636,7 @@ namespace Mapper
 			}
 			catch (Exception ex)
 			{
-				_Registratore.Write(string.Format("CompletaTabStruttura " + ex.ToString(), new object[0]));
+				_Registratore.Write(string.Format("CompletaTabStruttura " + ex.ToString()));
 			}
 		}
 
@@ -696,7 +696,7 @@ namespace Mapper
 			}//try
 			catch (Exception ex)
 			{
-				_Registratore.Write(string.Format("SalvaEstrattoConto " + ex.ToString(), new object[0]));
+				_Registratore.Write(string.Format("SalvaEstrattoConto " + ex.ToString()));
 				MessageBox.Show("Errore nel salvataggio.", "Mapper", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return false;
 			}
@@ -754,7 +754,7 @@ namespace Mapper
 			}//try
 			catch (Exception ex)
 			{
-				_Registratore.Write(string.Format("SalvaBilancio " + ex.ToString(), new object[0]));
+				_Registratore.Write(string.Format("SalvaBilancio " + ex.ToString()));
 				MessageBox.Show("Errore nel salvataggio.", "Mapper", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return false;
 			}
@@ -848,7 +848,7 @@ namespace Mapper
 			}//try
 			catch (Exception ex)
 			{
-				_Registratore.Write(string.Format("SalvaModello770 " + ex.ToString(), new object[0]));
+				_Registratore.Write(string.Format("SalvaModello770 " + ex.ToString()));
 				MessageBox.Show("Errore nel salvataggio.", "Mapper", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return false;
 			}

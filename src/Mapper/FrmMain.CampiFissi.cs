@@ -18,8 +18,8 @@ namespace Mapper
             // partly populated, with no error shown to the user.
             try
             {
-                _Registratore.Write(string.Format("\t---------------------------------------------------------------------------------"));
-                _Registratore.Write(string.Format("\tAggiungiTextBoxFissiEconti entro"));
+                _Registratore.Write("\t---------------------------------------------------------------------------------");
+                _Registratore.Write("\tAggiungiTextBoxFissiEconti entro");
                 // The tab is looked up by the key "Movimenti". A missing tab leaves tb null, and
                 // the first Controls.Add throws into the catch below.
                 TabPage tb = tabCtrlStruttura.TabPages["Movimenti"];
@@ -179,8 +179,8 @@ namespace Mapper
                 tb.Controls.Add(btn);
                 #endregion
 
-                _Registratore.Write(string.Format("\tAggiungiTextBoxFissiEconti esco"));
-                _Registratore.Write(string.Format("\t---------------------------------------------------------------------------------"));
+                _Registratore.Write("\tAggiungiTextBoxFissiEconti esco");
+                _Registratore.Write("\t---------------------------------------------------------------------------------");
 
             }
             catch (System.Exception e)
@@ -198,8 +198,8 @@ namespace Mapper
             // tab.
             try
             {
-                _Registratore.Write(string.Format("\t---------------------------------------------------------------------------------"));
-                _Registratore.Write(string.Format("\tAggiungiTextBoxFissiBilancio entro"));
+                _Registratore.Write("\t---------------------------------------------------------------------------------");
+                _Registratore.Write("\tAggiungiTextBoxFissiBilancio entro");
                 // Looked up by the key "Bilancio". If no such tab exists, the null reference is
                 // caught and only logged.
                 TabPage tb = tabCtrlStruttura.TabPages["Bilancio"];
@@ -437,8 +437,8 @@ namespace Mapper
                 tb.Controls.Add(btn);
                 #endregion
 
-                _Registratore.Write(string.Format("\tAggiungiTextBoxFissiBilancio esco"));
-                _Registratore.Write(string.Format("\t---------------------------------------------------------------------------------"));
+                _Registratore.Write("\tAggiungiTextBoxFissiBilancio esco");
+                _Registratore.Write("\t---------------------------------------------------------------------------------");
 
             }
             catch (System.Exception e)
@@ -458,8 +458,8 @@ namespace Mapper
             // tab.
             try
             {
-                _Registratore.Write(string.Format("\t---------------------------------------------------------------------------------"));
-                _Registratore.Write(string.Format("\tAggiungiTextBoxFissiRaggIva entro"));
+                _Registratore.Write("\t---------------------------------------------------------------------------------");
+                _Registratore.Write("\tAggiungiTextBoxFissiRaggIva entro");
                 // Looked up by the key "Dati Raggiva". A missing key ends the method in the catch,
                 // with only a log line written.
                 TabPage tb = tabCtrlStruttura.TabPages["Dati Raggiva"];
@@ -597,8 +597,8 @@ namespace Mapper
                 tb.Controls.Add(btn);
                 #endregion
 
-                _Registratore.Write(string.Format("\tAggiungiTextBoxFissiRaggIva esco"));
-                _Registratore.Write(string.Format("\t---------------------------------------------------------------------------------"));
+                _Registratore.Write("\tAggiungiTextBoxFissiRaggIva esco");
+                _Registratore.Write("\t---------------------------------------------------------------------------------");
 
             }
             catch (System.Exception e)

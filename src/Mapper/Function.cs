@@ -1819,7 +1819,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                     }
                     else if (cell.CellType == CellType.String)
                     {
-                        string strValue = ((string)cell.ToString());
+                        string strValue = cell.ToString();
                         dr[j] = strValue;
                     }
                     else if (cell.CellType == CellType.Formula)
@@ -1847,7 +1847,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                         }
                         else if (cell.CachedFormulaResultType == CellType.String)
                         {
-                            string strValue = (string)cell.StringCellValue;
+                            string strValue = cell.StringCellValue;
                             dr[j] = strValue;
                         }
                     }
@@ -1883,12 +1883,12 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                                 }
                                 else
                                 {
-                                    dr[j] = ((string)cell.ToString()).ToString();
+                                    dr[j] = cell.ToString();
                                 }
                             }
                             else if (cell.CellType == CellType.String)
                             {
-                                dr[j] = ((string)cell.ToString()).ToString();
+                                dr[j] = cell.ToString();
                             }
                             else if (cell.CellType == CellType.Formula)
                             {
@@ -1912,7 +1912,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                                 }
                                 else if (cell.CachedFormulaResultType == CellType.String)
                                 {
-                                    dr[j] = (string)cell.StringCellValue;
+                                    dr[j] = cell.StringCellValue;
                                 }
                             }
                         }
@@ -1969,7 +1969,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                                     }
                                     else if (cell.CellType == CellType.String)
                                     {
-                                        string strData = ((string)cell.ToString());
+                                        string strData = cell.ToString();
                                         DateTime DatValuta;
                                         if (DateTime.TryParse(strData, out DatValuta) == true)
                                             nRowBil = i;
@@ -2036,16 +2036,16 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                                         // minus sign. For example, "(12.50)" becomes "-12.50 ".
                                         if (value < 0)
                                         {
-                                            string sTmp = ((string)cell.ToString()).Replace(')', ' ');
+                                            string sTmp = cell.ToString().Replace(')', ' ');
                                             dr[j] = sTmp.Replace('(', '-');
                                             continue;
                                         }
-                                        dr[j] = ((string)cell.ToString()).ToString();
+                                        dr[j] = cell.ToString();
                                     }
                                 }
                                 else if (cell.CellType == CellType.String)
                                 {
-                                    dr[j] = ((string)cell.ToString()).ToString();
+                                    dr[j] = cell.ToString();
                                 }
                                 else if (cell.CellType == CellType.Formula)
                                 {
@@ -2069,7 +2069,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                                     }
                                     else if (cell.CachedFormulaResultType == CellType.String)
                                     {
-                                        dr[j] = (string)cell.StringCellValue;
+                                        dr[j] = cell.StringCellValue;
                                     }
                                 }
                             }
@@ -2133,7 +2133,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                     }
                     else if (cell.CellType == CellType.String)
                     {
-                        dr[j] = ((string)cell.ToString()).ToString();
+                        dr[j] = cell.ToString();
                     }
                     else if (cell.CellType == CellType.Formula)
                     {
@@ -2157,7 +2157,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                         }
                         else if (cell.CachedFormulaResultType == CellType.String)
                         {
-                            dr[j] = (string)cell.StringCellValue;
+                            dr[j] = cell.StringCellValue;
                         }
                     }
                     else if (cell.CellType == CellType.Blank)
@@ -2193,12 +2193,12 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                                 }
                                 else
                                 {
-                                    dr[j] = ((string)cell.ToString()).ToString();
+                                    dr[j] = cell.ToString();
                                 }
                             }
                             else if (cell.CellType == CellType.String)
                             {
-                                dr[j] = ((string)cell.ToString()).ToString();
+                                dr[j] = cell.ToString();
                             }
                             else if (cell.CellType == CellType.Formula)
                             {
@@ -2222,7 +2222,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                                 }
                                 else if (cell.CachedFormulaResultType == CellType.String)
                                 {
-                                    dr[j] = (string)cell.StringCellValue;
+                                    dr[j] = cell.StringCellValue;
                                 }
                             }
                         }
@@ -2526,9 +2526,9 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                         else if (dt.Columns.Contains(strIntestazioni[i]) == true)
                         {
                             if (cell.CellType == CellType.String)
-                                dr[strIntestazioni[i]] = ((string)cell.ToString()).ToString();
+                                dr[strIntestazioni[i]] = cell.ToString();
                             else if (cell.CellType == CellType.Numeric)
-                                dr[strIntestazioni[i]] = ((string)cell.ToString()).ToString();
+                                dr[strIntestazioni[i]] = cell.ToString();
                         }
                     }
                     dt.Rows.Add(dr);
@@ -2607,9 +2607,9 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                         else if (dt.Columns.Contains(strIntestazioni[i]) == true)
                         {
                             if (cell.CellType == CellType.String)
-                                dr[strIntestazioni[i]] = ((string)cell.ToString()).ToString();
+                                dr[strIntestazioni[i]] = cell.ToString();
                             else if (cell.CellType == CellType.Numeric)
-                                dr[strIntestazioni[i]] = ((string)cell.ToString()).ToString();
+                                dr[strIntestazioni[i]] = cell.ToString();
                         }
                     }
                     dt.Rows.Add(dr);
@@ -2679,9 +2679,9 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                         else if (dt.Columns.Contains(strIntestazioni[i]) == true)
                         {
                             if (cell.CellType == CellType.String)
-                                dr[strIntestazioni[i]] = ((string)cell.ToString()).ToString();
+                                dr[strIntestazioni[i]] = cell.ToString();
                             else if (cell.CellType == CellType.Numeric)
-                                dr[strIntestazioni[i]] = ((string)cell.ToString()).ToString();
+                                dr[strIntestazioni[i]] = cell.ToString();
                         }
                     }
                     dt.Rows.Add(dr);
@@ -2763,9 +2763,9 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                         else if (dt.Columns.Contains(strIntestazioni[i]) == true)
                         {
                             if (cell.CellType == CellType.String)
-                                dr[strIntestazioni[i]] = ((string)cell.ToString()).ToString();
+                                dr[strIntestazioni[i]] = cell.ToString();
                             else if (cell.CellType == CellType.Numeric)
-                                dr[strIntestazioni[i]] = ((string)cell.ToString()).ToString();
+                                dr[strIntestazioni[i]] = cell.ToString();
                         }
                     }
                     dt.Rows.Add(dr);
@@ -2929,9 +2929,9 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                         else if (dt.Columns.Contains(strIntestazioni[i]) == true)
                         {
                             if (cell.CellType == CellType.String)
-                                dr[strIntestazioni[i]] = ((string)cell.ToString()).ToString();
+                                dr[strIntestazioni[i]] = cell.ToString();
                             else if (cell.CellType == CellType.Numeric)
-                                dr[strIntestazioni[i]] = ((string)cell.ToString()).ToString();
+                                dr[strIntestazioni[i]] = cell.ToString();
                         }
                     }
                     dt.Rows.Add(dr);

@@ -456,7 +456,7 @@ namespace Mapper
                 List<ICell> cells = r.Cells;
                 foreach (ICell c in cells)
                 {
-                    sheet.AutoSizeColumn((int)c.ColumnIndex);
+                    sheet.AutoSizeColumn(c.ColumnIndex);
                 }
                 Thread.Sleep(200);
                 return true;

@@ -32,7 +32,7 @@ namespace Mapper
             if (args.Length < 3)
             {
                 string messaggio;
-                messaggio = string.Format("Formato Mapper.exe\n\t[Path file excel da mappare]\n\t[Path file tag XML fepa]\n\t[N|M]Nuovo oppure Modifica\n\n");
+                messaggio = "Formato Mapper.exe\n\t[Path file excel da mappare]\n\t[Path file tag XML fepa]\n\t[N|M]Nuovo oppure Modifica\n\n";
 
                 MessageBox.Show(messaggio, "Mapper", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 localRegistratore.Write("Errore parametri su riga di comando");
