@@ -31,7 +31,7 @@ namespace Mapper
                     if (dataGridViewExcel.DataSource == null)
                     {
                         DataTable dt = new System.Data.DataTable();
-                        dt = Mapper.Function.LeggiFoglioExcelDatiFatture(_sPathFileExcel, ((System.Windows.Forms.ComboBox)sender).Text, _wb);
+                        dt = Function.LeggiFoglioExcelDatiFatture(_sPathFileExcel, ((System.Windows.Forms.ComboBox)sender).Text, _wb);
                         dataSetExcel.Tables.Add(dt);
                         dataGridViewExcel.DataSource = dataSetExcel.Tables[((System.Windows.Forms.ComboBox)sender).Text];
                     }
@@ -57,7 +57,7 @@ namespace Mapper
                     if (dataGridViewExcel.DataSource == null)
                     {
                         DataTable dt = new System.Data.DataTable();
-                        dt = Mapper.Function.LeggiFoglioExcelDatiFatture(_sPathFileExcel, ((System.Windows.Forms.ComboBox)sender).Text, _wb);
+                        dt = Function.LeggiFoglioExcelDatiFatture(_sPathFileExcel, ((System.Windows.Forms.ComboBox)sender).Text, _wb);
                         dataSetExcel.Tables.Add(dt);
                         dataGridViewExcel.DataSource = dataSetExcel.Tables[((System.Windows.Forms.ComboBox)sender).Text];
                     }

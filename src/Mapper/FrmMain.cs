@@ -68,7 +68,7 @@ namespace Mapper
                 frmWait.SetNomeFileExcel(_sPathFileExcel);
                 // Only MODELLO770 passes a second file name to the wait dialog. Every other
                 // content type passes an empty name.
-                if (this._sContenutoFile.Equals(Mapper.FrmMain.MODELLO770))
+                if (this._sContenutoFile.Equals(MODELLO770))
                 {
                     frmWait.SetNomeFileExcelModello770(_sPathFileXMLFepa);
                 }
@@ -847,7 +847,7 @@ namespace Mapper
                             {
                                 // This compares the lower-cased content type with FATTURE, so it
                                 // matches only if that constant is lower case.
-                                if (this._sContenutoFile.ToLower().Equals(Mapper.FrmMain.FATTURE))
+                                if (this._sContenutoFile.ToLower().Equals(FATTURE))
                                 {
                                     if (dataGridViewExcel.Rows[0].Cells[iColumn].Value.ToString().CompareTo(sText[0]) == 0)
                                     {
@@ -873,13 +873,13 @@ namespace Mapper
                             bool bValido1 = int.TryParse(sCtrlName.Substring(sCtrlName.Length - 3), out nOut);
                             if (bValido1)
                             {
-                                int nTabIndex = Convert.ToInt32(sCtrlName.Substring(sCtrlName.Length - 3, 3));
-                                sCtrlName = sCtrlName.Substring(0, sCtrlName.Length - 3) + (nTabIndex + 1).ToString();
+                                int nSuffisso = Convert.ToInt32(sCtrlName.Substring(sCtrlName.Length - 3, 3));
+                                sCtrlName = sCtrlName.Substring(0, sCtrlName.Length - 3) + (nSuffisso + 1).ToString();
                             }
                             else
                             {
-                                int nTabIndex = Convert.ToInt32(sCtrlName.Substring(sCtrlName.Length - 2, 2));
-                                sCtrlName = sCtrlName.Substring(0, sCtrlName.Length - 2) + (nTabIndex + 1).ToString();
+                                int nSuffisso = Convert.ToInt32(sCtrlName.Substring(sCtrlName.Length - 2, 2));
+                                sCtrlName = sCtrlName.Substring(0, sCtrlName.Length - 2) + (nSuffisso + 1).ToString();
                             }
 
                             if (((TabPage)ctrlTabPage).Controls.ContainsKey(sCtrlName))

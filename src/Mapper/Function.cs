@@ -398,8 +398,8 @@ namespace Mapper {
                                             // Campo ciclico: imposto il tag padre della ciclicità e il numero di riga ciclica
                                             // ricavato dal penultimo carattere del nome della casella testo
                                             row["Ciclico"] = "Si";
-                                            string tagTextForCico = ((TextBox)control).Name;
-                                            string strLastTwoNumber = tagTextForCico.Substring(tagTextForCico.Length - 2, 2);
+                                            string sNomeTextCiclico = ((TextBox)control).Name;
+                                            string strLastTwoNumber = sNomeTextCiclico.Substring(sNomeTextCiclico.Length - 2, 2);
                                             // The cyclic row number is the second-to-last
                                             // character of the text box name. For example, a box
                                             // named "txtImporto31" gives "31", then "3", so
