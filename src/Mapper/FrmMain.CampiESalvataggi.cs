@@ -128,13 +128,13 @@ namespace Mapper
 						// the matching label. If the last three characters parse as a number they
 						// form the suffix; otherwise the last two do.
 						Boolean bControllo = Int32.TryParse(sNome.Substring(sNome.Length - 3), out iNumeroBottone);
-						String sTag;
+						String sSuffisso;
 						if (bControllo)
-							sTag = sNome.Substring(sNome.Length - 3, 3);
+							sSuffisso = sNome.Substring(sNome.Length - 3, 3);
 						else
-							sTag = sNome.Substring(sNome.Length - 2, 2);
+							sSuffisso = sNome.Substring(sNome.Length - 2, 2);
 
-						if (sCampo.EndsWith(sTag))
+						if (sCampo.EndsWith(sSuffisso))
 						{
 							frmGestisciRegola._CaptionGroupBoxRegola = ((Label)obj).Text;
 							break;
@@ -443,11 +443,11 @@ namespace Mapper
 						// Controls of row 1 act as templates for a new row. The second-to-last
 						// character of the name is the row digit. For example, with
 						// iRigaCampiStruttura = 1, "txtx11" becomes "txtx" + "2" + "1" = "txtx21".
-						String sNomeControllo = obj.Name.Substring(obj.Name.Length - 2, 1);
-						if (sNomeControllo.CompareTo("1") == 0)
+						String sCifraRiga = obj.Name.Substring(obj.Name.Length - 2, 1);
+						if (sCifraRiga.CompareTo("1") == 0)
 						{
 							String sNome = obj.Name.Substring(0, obj.Name.Length - 2);
-							sNome = sNome = sNome + (iRigaCampiStruttura + 1).ToString();
+							sNome = sNome + (iRigaCampiStruttura + 1).ToString();
 							sNome = sNome + obj.Name.Substring(obj.Name.Length - 1, 1);
 							TextBox txtNewRow = new TextBox();
 							txtNewRow.Name = sNome;
@@ -474,12 +474,12 @@ namespace Mapper
 					// row 1 are.
 					if ((obj as Button != null) && (obj.Name.Contains("btnregola").Equals(false)))
 					{
-						String sNomeControllo = obj.Name.Substring(obj.Name.Length - 2, 1);
-						if (sNomeControllo.CompareTo("1") == 0)
+						String sCifraRiga = obj.Name.Substring(obj.Name.Length - 2, 1);
+						if (sCifraRiga.CompareTo("1") == 0)
 						{
 							Button btnNewRow = new Button();
 							String sNome = obj.Name.Substring(0, obj.Name.Length - 2);
-							sNome = sNome = sNome + (iRigaCampiStruttura + 1).ToString();
+							sNome = sNome + (iRigaCampiStruttura + 1).ToString();
 							sNome = sNome + obj.Name.Substring(obj.Name.Length - 1, 1);
 							btnNewRow.Name = sNome;
 							btnNewRow.FlatAppearance.BorderSize = ((Button)obj).FlatAppearance.BorderSize;
@@ -648,10 +648,10 @@ namespace Mapper
 
 				if (dtDati != null)
 				{
-					string stringa = "NumeroColonna >= 0";
+					string sFiltro = "NumeroColonna >= 0";
 					// The filter keeps only the rows with a mapped column. If there are none, the
 					// mandatory-field message is shown instead of saving.
-					DataRow[] dr = dtDati.Select(stringa);
+					DataRow[] dr = dtDati.Select(sFiltro);
 
 					if (dr.Length > 0)
 					{
@@ -710,10 +710,10 @@ namespace Mapper
 
 				if (dtDati != null)
 				{
-					string stringa = "NumeroColonna >= 0";
+					string sFiltro = "NumeroColonna >= 0";
 					// The filter keeps only mapped rows, as in SalvaEstrattoConto; a check result
 					// of 3 or 1 saves, anything else returns false.
-					DataRow[] dr = dtDati.Select(stringa);
+					DataRow[] dr = dtDati.Select(sFiltro);
 
 					if (dr.Length > 0)
 					{
@@ -811,8 +811,7 @@ namespace Mapper
 									// Every cell is written as a string, whatever the original
 									// type of the value.
 									ICell cell = excelRow.CreateCell(iColIndex++, CellType.String);
-									String quale = item.ToString();
-									cell.SetCellValue(quale);
+									cell.SetCellValue(item.ToString());
 								}
 								iRowIndex++;
 							}

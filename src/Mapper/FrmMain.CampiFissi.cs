@@ -25,9 +25,9 @@ namespace Mapper
                 TabPage tb = tabCtrlStruttura.TabPages["Movimenti"];
 
                 int col;
-                int i = 170;
-                int ll = 205;
-                int c;
+                int nLarghezzaBottone = 170;
+                int nLarghezzaColonna = 205;
+                int iRiga;
 
                 int indice_txt;
                 #region Intestazione check box
@@ -56,9 +56,9 @@ namespace Mapper
                 lbl.TextAlign = ContentAlignment.BottomLeft;
                 lbl.Text = "Numero righe da non considerare";
                 lbl.Size = new Size(315, 16);
-                // The label and text box sit at x = 6 + 205 = 211, the same x as the Save button,
+                // The label and text box sit at x = 6 + 205 = 211, in line with the Save button (x = 210),
                 // stacked at y 20 and 45.
-                lbl.Location = new Point(6 + ll, 20);
+                lbl.Location = new Point(6 + nLarghezzaColonna, 20);
                 lbl.Visible = true;
 
                 tb.Controls.Add(lbl);
@@ -69,7 +69,7 @@ namespace Mapper
 
                 txt.BorderStyle = BorderStyle.Fixed3D;
                 txt.Size = new Size(115, 20);
-                txt.Location = new Point(6 + ll, 45);
+                txt.Location = new Point(6 + nLarghezzaColonna, 45);
                 txt.BackColor = SystemColors.Window;
                 txt.Visible = true;
 
@@ -115,13 +115,13 @@ namespace Mapper
 
 
                     col = 1;
-                    c = 4;
+                    iRiga = 4;
                     indice_txt = 0;
-                    // Save button position for col 1, c 4, indice_txt 0: x = 1 * 205 + 5 = 210, y
+                    // Save button position for col 1, iRiga 4, indice_txt 0: x = 1 * 205 + 5 = 210, y
                     // = 40 + (4 + 0) * 55 - 10 = 250. The Exit button uses the same formula, so
                     // both sit on one row.
-                    btn.Location = new Point(col * ll + 5, 40 + (c + indice_txt) * 55 - 10);
-                    btn.Size = new Size(i, 30);
+                    btn.Location = new Point(col * nLarghezzaColonna + 5, 40 + (iRiga + indice_txt) * 55 - 10);
+                    btn.Size = new Size(nLarghezzaBottone, 30);
                     btn.UseVisualStyleBackColor = true;
                     btn.BackColor = SystemColors.Control;
                     btn.Visible = true;
@@ -154,13 +154,13 @@ namespace Mapper
 
 
                 col = 3;
-                c = 4;
+                iRiga = 4;
                 indice_txt = 0;
                 // Exit button in column 3: x = 3 * 205 + 5 = 620, y = 250, on the same row as Save
-                // at x = 210. With width i = 170, Save spans x 210 to 380, which leaves a gap
+                // at x = 210. With width nLarghezzaBottone = 170, Save spans x 210 to 380, which leaves a gap
                 // before Exit.
-                btn.Location = new Point(col * ll + 5, 40 + (c + indice_txt) * 55 - 10);
-                btn.Size = new Size(i, 30);
+                btn.Location = new Point(col * nLarghezzaColonna + 5, 40 + (iRiga + indice_txt) * 55 - 10);
+                btn.Size = new Size(nLarghezzaBottone, 30);
                 btn.UseVisualStyleBackColor = true;
                 btn.BackColor = SystemColors.Control;
                 btn.Visible = true;
@@ -205,9 +205,9 @@ namespace Mapper
                 TabPage tb = tabCtrlStruttura.TabPages["Bilancio"];
 
                 int col;
-                int i = 170;
-                int ll = 205;
-                int c;
+                int nLarghezzaBottone = 170;
+                int nLarghezzaColonna = 205;
+                int iRiga;
 
                 int indice_txt;
                 #region Intestazione check box
@@ -383,12 +383,12 @@ namespace Mapper
 
 
                 col = 1;
-                c = 4;
+                iRiga = 4;
                 indice_txt = 0;
                 // Same placement as the ledger tab: Save at (210, 250). Here Save is added in
                 // modes "N" and "M" alike, but hidden in view mode "V", as the toolbar Save is.
-                btn.Location = new Point(col * ll + 5, 40 + (c + indice_txt) * 55 - 10);
-                btn.Size = new Size(i, 30);
+                btn.Location = new Point(col * nLarghezzaColonna + 5, 40 + (iRiga + indice_txt) * 55 - 10);
+                btn.Size = new Size(nLarghezzaBottone, 30);
                 btn.UseVisualStyleBackColor = true;
                 btn.BackColor = SystemColors.Control;
                 btn.Visible = _sTipoOperazione.ToUpper().CompareTo("V") != 0;
@@ -416,10 +416,10 @@ namespace Mapper
 
 
                 col = 3;
-                c = 4;
+                iRiga = 4;
                 indice_txt = 0;
-                btn.Location = new Point(col * ll + 5, 40 + (c + indice_txt) * 55 - 10);
-                btn.Size = new Size(i, 30);
+                btn.Location = new Point(col * nLarghezzaColonna + 5, 40 + (iRiga + indice_txt) * 55 - 10);
+                btn.Size = new Size(nLarghezzaBottone, 30);
                 btn.UseVisualStyleBackColor = true;
                 btn.BackColor = SystemColors.Control;
                 btn.Visible = true;
@@ -465,9 +465,9 @@ namespace Mapper
                 TabPage tb = tabCtrlStruttura.TabPages["Dati Raggiva"];
 
                 int col;
-                int i = 170;
-                int ll = 205;
-                int c;
+                int nLarghezzaBottone = 170;
+                int nLarghezzaColonna = 205;
+                int iRiga;
 
                 int indice_txt;
                 #region Intestazione check box
@@ -495,7 +495,7 @@ namespace Mapper
                 lbl.TextAlign = ContentAlignment.BottomLeft;
                 lbl.Text = "Numero righe da non considerare";
                 lbl.Size = new Size(315, 16);
-                lbl.Location = new Point(6 + ll, 20);
+                lbl.Location = new Point(6 + nLarghezzaColonna, 20);
                 lbl.Visible = true;
 
                 tb.Controls.Add(lbl);
@@ -506,7 +506,7 @@ namespace Mapper
 
                 txt.BorderStyle = BorderStyle.Fixed3D;
                 txt.Size = new Size(115, 20);
-                txt.Location = new Point(6 + ll, 45);
+                txt.Location = new Point(6 + nLarghezzaColonna, 45);
                 txt.BackColor = SystemColors.Window;
                 txt.Visible = true;
 
@@ -544,10 +544,10 @@ namespace Mapper
 
 
                     col = 1;
-                    c = 4;
+                    iRiga = 4;
                     indice_txt = 0;
-                    btn.Location = new Point(col * ll + 5, 40 + (c + indice_txt) * 55 - 10);
-                    btn.Size = new Size(i, 30);
+                    btn.Location = new Point(col * nLarghezzaColonna + 5, 40 + (iRiga + indice_txt) * 55 - 10);
+                    btn.Size = new Size(nLarghezzaBottone, 30);
                     btn.UseVisualStyleBackColor = true;
                     btn.BackColor = SystemColors.Control;
                     btn.Visible = true;
@@ -576,10 +576,10 @@ namespace Mapper
 
 
                 col = 3;
-                c = 4;
+                iRiga = 4;
                 indice_txt = 0;
-                btn.Location = new Point(col * ll + 5, 40 + (c + indice_txt) * 55 - 10);
-                btn.Size = new Size(i, 30);
+                btn.Location = new Point(col * nLarghezzaColonna + 5, 40 + (iRiga + indice_txt) * 55 - 10);
+                btn.Size = new Size(nLarghezzaBottone, 30);
                 btn.UseVisualStyleBackColor = true;
                 btn.BackColor = SystemColors.Control;
                 btn.Visible = true;

@@ -298,7 +298,7 @@ namespace Mapper
                 int activeTab = ((TabControl)sender).SelectedIndex;
                 TabPage selectedTab = ((TabControl)sender).SelectedTab;
 
-                string sourceSheet = String.Empty, destSheet = String.Empty;
+                string sourceSheet = String.Empty, sFoglioFatture = String.Empty;
 
                 //Ricavo il nome del foglio di lavoro originale
                 TabPage TabFatture = ((TabControl)sender).TabPages[0];
@@ -308,20 +308,20 @@ namespace Mapper
                     tag = "selezione foglio dati fatture";
                     if (control is ComboBox && ((ComboBox)control).Tag != null && ((ComboBox)control).Tag.ToString().ToLower().CompareTo(tag) == 0)
                     {
-                        destSheet = ((ComboBox)control).Text.ToString();
+                        sFoglioFatture = ((ComboBox)control).Text.ToString();
                         break;
                     }
                 }
 
                 //Ricavo il nome del foglio di lavoro dei clienti
-                string sourceSheetClientiTemp = string.Empty;
+                string sFoglioClienti = string.Empty;
                 TabPage TabClienti = ((TabControl)sender).TabPages[1];
                 foreach (Control control in TabClienti.Controls)
                 {
                     tag = "selezione foglio dati clienti";
                     if (control is ComboBox && ((ComboBox)control).Tag != null && ((ComboBox)control).Tag.ToString().ToLower().CompareTo(tag) == 0)
                     {
-                        sourceSheetClientiTemp = ((ComboBox)control).Text.ToString();
+                        sFoglioClienti = ((ComboBox)control).Text.ToString();
                         break;
                     }
                 }
@@ -331,11 +331,11 @@ namespace Mapper
                 if (activeTab == 1)
                 {
                     //Se gestisco l'intestazione dei clienti mostro l'origine mappata
-                    sourceSheet = sourceSheetClientiTemp;
+                    sourceSheet = sFoglioClienti;
                     bool bVisibile = false;
                     if (_bFattureSuPiuRighe)
                     {
-                        if (sourceSheetClientiTemp.Equals(destSheet))
+                        if (sFoglioClienti.Equals(sFoglioFatture))
                         {
                             bVisibile = true;
                         }                    
@@ -356,7 +356,7 @@ namespace Mapper
                 else
                 {
                     // Every tab other than the customer tab shows the invoice sheet.
-                    sourceSheet = destSheet;
+                    sourceSheet = sFoglioFatture;
                 }
 
                 // If the chosen sheet name has no table in the data set, DataSource becomes null
@@ -419,7 +419,7 @@ namespace Mapper
 
                 bool bCheck = false;
                 Cursor.Current = Cursors.WaitCursor;
-                string sSheetSalvato = string.Empty;
+                string sPathFileSalvato = string.Empty;
                 _Registratore.Write("---------------------------------------------------------------------------------");
                 _Registratore.Write("toolStripBtnSalva entro salvataggio");
                 if (_sContenutoFile.Equals(FATTURE))
@@ -531,12 +531,12 @@ namespace Mapper
                         // replaced by "_map.xlsx", so "a\modello.xml" becomes
                         // "a\modello_map.xlsx". A path with no '.' throws. This value is not used
                         // further within this method.
-                        sSheetSalvato = _sPathFileXMLFepa.Substring(0, _sPathFileXMLFepa.LastIndexOf('.'));
-                        sSheetSalvato += "_map.xlsx";
+                        sPathFileSalvato = _sPathFileXMLFepa.Substring(0, _sPathFileXMLFepa.LastIndexOf('.'));
+                        sPathFileSalvato += "_map.xlsx";
                     }
                     else
                     {
-                        sSheetSalvato = _sPathFileXMLFepa;
+                        sPathFileSalvato = _sPathFileXMLFepa;
                     }
 
                     //Prelevo numero di righe di intestazione del modello770

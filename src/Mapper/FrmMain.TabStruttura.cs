@@ -42,12 +42,12 @@ namespace Mapper
                     drStruttura = dtStruttura.Select(sCondition);
                     if (drStruttura.Length > 0)
                     {
-                        int iTentativi;
+                        int iOkControlloCampiObbligatori;
 
                         // With the value set to 3, the outcome file always receives "salvato";
                         // "salvatoincompleto" would be written only for a value of 1.
-                        iTentativi = 3;
-                        if (iTentativi == 3 || iTentativi == 1)
+                        iOkControlloCampiObbligatori = 3;
+                        if (iOkControlloCampiObbligatori == 3 || iOkControlloCampiObbligatori == 1)
                         {
                             // The rules sheet is written first, so the outcome file reports a save
                             // only after it has been written.
@@ -59,7 +59,7 @@ namespace Mapper
 
                             // scrive un file (il percorso è passato da riga di comando) in cui sarà scritto salvataggio effettuato
                             StreamWriter SWEsito = new StreamWriter(_sPathFileEsito, false);
-                            if (iTentativi == 3)
+                            if (iOkControlloCampiObbligatori == 3)
                             {
                                 SWEsito.WriteLine("salvato");
                             }
@@ -136,20 +136,20 @@ namespace Mapper
                                         string sNomeTextCorrente = ((TextBox)C).Name.ToString();
                                         int iInizio = ((TextBox)C).Name.Length;
 
-                                        string sNomeBottoneCorrente;
+                                        string sSuffissoBottone;
                                         int iColonnaXls;
                                         bool bConversione = int.TryParse(sNomeTextCorrente.Substring(iInizio - 3), out iColonnaXls);
                                         if (bConversione)
                                         {
-                                            sNomeBottoneCorrente = sNomeTextCorrente.Substring(iInizio - 3);
+                                            sSuffissoBottone = sNomeTextCorrente.Substring(iInizio - 3);
                                         }
                                         else
                                         {
-                                            sNomeBottoneCorrente = sNomeTextCorrente.Substring(iInizio - 2);
+                                            sSuffissoBottone = sNomeTextCorrente.Substring(iInizio - 2);
                                         }
 
                                         // per aggiornare lo stato di un bottone occorre trovare "il giusto" nel dt di confronto
-                                        Button BtnRegola = (Button)(TabCorrente.Controls["btnregola" + sNomeBottoneCorrente]);
+                                        Button BtnRegola = (Button)(TabCorrente.Controls["btnregola" + sSuffissoBottone]);
                                         if (BtnRegola != null)
                                         {
                                             // Modifica del tag del bottone e dell'immagine in funzione dell'eventuale regola presente sulla colonna
@@ -180,8 +180,8 @@ namespace Mapper
                                     int iInizio = ((TextBox)C).Name.Length;
                                     // Same three-or-two suffix logic as when rules exist.
                                     int iColonnaXls;
-                                    string sNomeBottoneCorrente = sNomeTextCorrente.Substring(int.TryParse(sNomeTextCorrente.Substring(iInizio - 3), out iColonnaXls) ? iInizio - 3 : iInizio - 2);
-                                    Button BtnRegola = (Button)(TabCorrente.Controls["btnregola" + sNomeBottoneCorrente]);
+                                    string sSuffissoBottone = sNomeTextCorrente.Substring(int.TryParse(sNomeTextCorrente.Substring(iInizio - 3), out iColonnaXls) ? iInizio - 3 : iInizio - 2);
+                                    Button BtnRegola = (Button)(TabCorrente.Controls["btnregola" + sSuffissoBottone]);
                                     if (BtnRegola != null)
                                     {
                                         // Modifica del tag del bottone e dell'immagine in funzione dell'eventuale regola presente sulla colonna

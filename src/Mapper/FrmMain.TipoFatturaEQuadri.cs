@@ -353,12 +353,12 @@ namespace Mapper
                         }
                         // A new context menu is built on every right-click and attached to the
                         // row, in place of the old one, which is disposed. The grid clicked is
-                        // remembered for cut_Click.
+                        // remembered for mnuEliminaMappatura_Click.
                         if ((sender as DataGridView).Rows[e.RowIndex].ContextMenuStrip != null)
                             (sender as DataGridView).Rows[e.RowIndex].ContextMenuStrip.Dispose();
                         System.Windows.Forms.ContextMenuStrip mnuStrip = new System.Windows.Forms.ContextMenuStrip();
                         (sender as DataGridView).Rows[e.RowIndex].ContextMenuStrip = mnuStrip;
-                        mnuStrip.Items.Add("&Elimina Mappatura", imgList.Images[0], new EventHandler(cut_Click));
+                        mnuStrip.Items.Add("&Elimina Mappatura", imgList.Images[0], new EventHandler(mnuEliminaMappatura_Click));
                         mnuStrip.Show((DataGridView)sender, ((DataGridView)sender).PointToClient(Cursor.Position));
                         _TmpGridSelezionata = (DataGridView)sender;
                     }
@@ -366,7 +366,7 @@ namespace Mapper
             }
         }
 
-        void cut_Click(Object sender, EventArgs e)
+        void mnuEliminaMappatura_Click(Object sender, EventArgs e)
         {
             // Works on the first selected row of the remembered grid, so the right-click above
             // must have selected that row. Both the mapping cell and the value column next to it

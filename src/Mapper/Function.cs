@@ -1126,10 +1126,10 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                 font.FontHeightInPoints = (short)11;
                 font.FontName = "Arial";
 
-                ICellStyle greyStyle = wb.CreateCellStyle();
-                greyStyle.FillForegroundColor = IndexedColors.LightOrange.Index;
-                greyStyle.FillPattern = FillPattern.SolidForeground;
-                greyStyle.SetFont(font);
+                ICellStyle orangeStyle = wb.CreateCellStyle();
+                orangeStyle.FillForegroundColor = IndexedColors.LightOrange.Index;
+                orangeStyle.FillPattern = FillPattern.SolidForeground;
+                orangeStyle.SetFont(font);
 
                 ICellStyle greenStyle = wb.CreateCellStyle();
                 greenStyle.FillForegroundColor = IndexedColors.LightGreen.Index;
@@ -1171,7 +1171,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
 
                         if (row.ItemArray[0].ToString().CompareTo("-1") == 0)
                         {
-                            xlsCell.CellStyle = greyStyle;                            
+                            xlsCell.CellStyle = orangeStyle;                            
                         }
                         else if (row.ItemArray[0].ToString().CompareTo("-2") == 0)
                         {
@@ -1308,10 +1308,10 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                 font.FontHeightInPoints = (short)11;
                 font.FontName = "Arial";
 
-                ICellStyle greyStyle = wb.CreateCellStyle();
-                greyStyle.FillForegroundColor = IndexedColors.LightOrange.Index;
-                greyStyle.FillPattern = FillPattern.SolidForeground;
-                greyStyle.SetFont(font);
+                ICellStyle orangeStyle = wb.CreateCellStyle();
+                orangeStyle.FillForegroundColor = IndexedColors.LightOrange.Index;
+                orangeStyle.FillPattern = FillPattern.SolidForeground;
+                orangeStyle.SetFont(font);
 
                 ICellStyle greenStyle = wb.CreateCellStyle();
                 greenStyle.FillForegroundColor = IndexedColors.LightGreen.Index;
@@ -1345,7 +1345,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
 
                         if (row.ItemArray[0].ToString().CompareTo("-1") == 0)
                         {
-                            xlsCell.CellStyle = greyStyle;
+                            xlsCell.CellStyle = orangeStyle;
                         }
                         else if (row.ItemArray[0].ToString().CompareTo("-2") == 0)
                         {
@@ -1432,10 +1432,10 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                 font.FontHeightInPoints = (short)11;
                 font.FontName = "Arial";
 
-                ICellStyle greyStyle = wb.CreateCellStyle();
-                greyStyle.FillForegroundColor = IndexedColors.LightOrange.Index;
-                greyStyle.FillPattern = FillPattern.SolidForeground;
-                greyStyle.SetFont(font);
+                ICellStyle orangeStyle = wb.CreateCellStyle();
+                orangeStyle.FillForegroundColor = IndexedColors.LightOrange.Index;
+                orangeStyle.FillPattern = FillPattern.SolidForeground;
+                orangeStyle.SetFont(font);
 
                 ICellStyle greenStyle = wb.CreateCellStyle();
                 greenStyle.FillForegroundColor = IndexedColors.LightGreen.Index;
@@ -1469,7 +1469,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
 
                         if (row.ItemArray[0].ToString().CompareTo("-1") == 0)
                         {
-                            xlsCell.CellStyle = greyStyle;
+                            xlsCell.CellStyle = orangeStyle;
                         }
                         else if (row.ItemArray[0].ToString().CompareTo("-2") == 0)
                         {
@@ -1722,9 +1722,9 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
         {
             try
             {
-                ICellStyle greyStyle = wb.CreateCellStyle();
-                greyStyle.FillForegroundColor = IndexedColors.LightOrange.Index;
-                greyStyle.FillPattern = FillPattern.SolidForeground;
+                ICellStyle orangeStyle = wb.CreateCellStyle();
+                orangeStyle.FillForegroundColor = IndexedColors.LightOrange.Index;
+                orangeStyle.FillPattern = FillPattern.SolidForeground;
 
                 ICellStyle greenStyle = wb.CreateCellStyle();
                 greenStyle.FillForegroundColor = IndexedColors.LightGreen.Index;
@@ -1742,7 +1742,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
 
                         if (row.ItemArray[0].ToString().CompareTo("-1") == 0)
                         {
-                            xlsCell.CellStyle = greyStyle;
+                            xlsCell.CellStyle = orangeStyle;
                         }
                         else
                         {
@@ -2819,10 +2819,10 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                 font.FontHeightInPoints = (short)11;
                 font.FontName = "Arial";
 
-                ICellStyle greyStyle = wb.CreateCellStyle();
-                greyStyle.FillForegroundColor = IndexedColors.LightOrange.Index;
-                greyStyle.FillPattern = FillPattern.SolidForeground;
-                greyStyle.SetFont(font);
+                ICellStyle orangeStyle = wb.CreateCellStyle();
+                orangeStyle.FillForegroundColor = IndexedColors.LightOrange.Index;
+                orangeStyle.FillPattern = FillPattern.SolidForeground;
+                orangeStyle.SetFont(font);
 
                 ICellStyle greenStyle = wb.CreateCellStyle();
                 greenStyle.FillForegroundColor = IndexedColors.LightGreen.Index;

@@ -42,7 +42,7 @@ namespace Mapper
         {
             ISheet sheet = null;
             IRow row = null;
-            int numeroColonneMAX = 0, numeroRigheTotali = 0, i, j;
+            int numeroColonneMAX = 0, numeroRigheIntestazione = 0, i, j;
             int iNum, jNum, totRig;
             ICell cell = null;
             DataTable dt = null;
@@ -61,7 +61,7 @@ namespace Mapper
                         {
                             numeroColonneMAX = row.LastCellNum;
                         }
-                        if (numeroRigheTotali == 0)
+                        if (numeroRigheIntestazione == 0)
                         {
                             for (j = 0; j < row.LastCellNum; j++)
                             {
@@ -80,7 +80,7 @@ namespace Mapper
                 // Stores the header row count in shared FrmMain state only for operation "N".
                 // PreparaDatiDaSalvareModello770 later reads that value back.
                 if (sTipoOperazione.ToUpper().Equals("N"))
-                    FrmMain._nNumeroRigheIntestazione = numeroRigheTotali;
+                    FrmMain._nNumeroRigheIntestazione = numeroRigheIntestazione;
                 //inizializzo la Datatable di ritorno
                 dt = new DataTable();
                 dt.TableName = sheet.SheetName;
@@ -242,7 +242,7 @@ namespace Mapper
             ISheet sheet = null;
             IRow row = null;
             int numeroColonneMAX = 0, i;
-            int iNum, jNum, totRig, tipo = 0;
+            int iNum, jNum, totRig, nColonneAggiunte = 0;
             ICell cell = null;
             DataTable dt = null;
             DataRow dRow;
@@ -265,12 +265,12 @@ namespace Mapper
                 //inizializzo la Datatable di ritorno
                 dt = new DataTable();
                 dt.TableName = sheet.SheetName;
-                tipo = 0;
+                nColonneAggiunte = 0;
                 // For operation "N" the table gets two more columns than the sheet's first row has
                 // cells. The first of them is headed "MAPPATURA" in row 0.
                 if (sTipoOperazione.ToUpper().Equals("N"))
-                    tipo = 2;
-                for (i = 0; i < numeroColonneMAX + tipo; i++)
+                    nColonneAggiunte = 2;
+                for (i = 0; i < numeroColonneMAX + nColonneAggiunte; i++)
                 {
                     if (i < 26)
                         dt.Columns.Add($"{Convert.ToChar(((int)'A') + i)}");
@@ -285,10 +285,10 @@ namespace Mapper
                     if (row != null)
                     {
                         //copia da excel in DataTable
-                        for (jNum = 0; jNum < numeroColonneMAX + tipo; jNum++)
+                        for (jNum = 0; jNum < numeroColonneMAX + nColonneAggiunte; jNum++)
                         {
                             //cerco la riga di intestazione
-                            if ((iNum == 0) && (jNum == numeroColonneMAX) && (tipo != 0))
+                            if ((iNum == 0) && (jNum == numeroColonneMAX) && (nColonneAggiunte != 0))
                             {
                                 // Set before reading the cell, so this heading remains only when
                                 // the sheet has no cell at that index.
@@ -376,8 +376,8 @@ namespace Mapper
         {
             ISheet sheet = null;
             IFont fontOra;
-            ICellStyle styleOra, styleHeader, styleGreen, styleGrey, styleBold;
-            int iHeader = 0, j;
+            ICellStyle styleOra, styleHeader, styleGreen, styleYellow, styleBlue;
+            int iRiga = 0, j;
             IRow r;
             ICell cell;
             try
@@ -406,14 +406,14 @@ namespace Mapper
                 styleGreen.FillForegroundColor = IndexedColors.LightGreen.Index;
                 styleGreen.FillPattern = FillPattern.SolidForeground;
                 styleGreen.SetFont(fontOra);
-                styleGrey = wb.CreateCellStyle();
-                styleGrey.FillForegroundColor = IndexedColors.LightYellow.Index;
-                styleGrey.FillPattern = FillPattern.SolidForeground;
-                styleGrey.SetFont(fontOra);
-                styleBold = wb.CreateCellStyle();
-                styleBold.FillForegroundColor = IndexedColors.LightBlue.Index;
-                styleBold.FillPattern = FillPattern.SolidForeground;
-                styleBold.SetFont(fontOra);
+                styleYellow = wb.CreateCellStyle();
+                styleYellow.FillForegroundColor = IndexedColors.LightYellow.Index;
+                styleYellow.FillPattern = FillPattern.SolidForeground;
+                styleYellow.SetFont(fontOra);
+                styleBlue = wb.CreateCellStyle();
+                styleBlue.FillForegroundColor = IndexedColors.LightBlue.Index;
+                styleBlue.FillPattern = FillPattern.SolidForeground;
+                styleBlue.SetFont(fontOra);
                 styleHeader = wb.CreateCellStyle();
                 styleHeader.Alignment = HorizontalAlignment.Center;
                 
@@ -422,8 +422,8 @@ namespace Mapper
                 foreach (DataRow row in dt.Rows)
                 {
                     j = 0;
-                    iHeader++;
-                    r = sheet.CreateRow(iHeader);
+                    iRiga++;
+                    r = sheet.CreateRow(iRiga);
                     foreach (Object obj in row.ItemArray)
                     {
                         cell = r.CreateCell(j++, CellType.String);
@@ -432,9 +432,9 @@ namespace Mapper
                         if (row.ItemArray[0].ToString().CompareTo("-1") == 0)
                             cell.CellStyle = styleOra;
                         else if (row.ItemArray[0].ToString().CompareTo("-2") == 0)
-                            cell.CellStyle = styleGrey;
+                            cell.CellStyle = styleYellow;
                         else if (row.ItemArray[0].ToString().CompareTo("-3") == 0)
-                            cell.CellStyle = styleBold;
+                            cell.CellStyle = styleBlue;
                         else
                             cell.CellStyle = styleGreen;
                         cell.SetCellValue(value);

@@ -13,7 +13,7 @@ namespace VelveDex
 
         public void Init(string nomeFile)
         {
-            string pathFileProva;
+            string pathFileLog;
             string pathFile = "";
 
             pathFile = GetTempPath();
@@ -27,9 +27,9 @@ namespace VelveDex
 
                 // A log file over 10000 bytes is deleted first; a smaller one is appended to, so
                 // the file grows across runs until it passes that size.
-                pathFileProva = pathFile + @"\log\" + nomeFile;
-                Clear(pathFileProva);
-                _fileLog = new StreamWriter(pathFileProva, true);
+                pathFileLog = pathFile + @"\log\" + nomeFile;
+                Clear(pathFileLog);
+                _fileLog = new StreamWriter(pathFileLog, true);
             }
             catch(Exception)
             {}

@@ -88,7 +88,7 @@ namespace Mapper.Tests
                 Rectangle cella = sy.GetCellDisplayRectangle(9, 2, false);
                 Aiuto.Chiama(frm, "tmpDataGrid_CellMouseDown", sy, new DataGridViewCellMouseEventArgs(9, 2, 2, 2, new MouseEventArgs(MouseButtons.Right, 1, cella.X + 2, cella.Y + 2, 0)));
                 sy.Rows[2].ContextMenuStrip.Close();
-                Aiuto.Chiama(frm, "cut_Click", null, EventArgs.Empty);
+                Aiuto.Chiama(frm, "mnuEliminaMappatura_Click", null, EventArgs.Empty);
                 Assert.Equal("", sy[9, 2].Value);
                 Aiuto.Chiama(frm, "toolStripBtnEsci_Click", null, EventArgs.Empty);
                 Assert.Equal(new[] { "Vuoi salvare le modifiche ?", "Salvataggio terminato." }, dialoghi.Messaggi.Skip(2));
