@@ -190,8 +190,7 @@ namespace Mapper
                                         case NPOI.SS.UserModel.CellType.String:
                                             // Cached string results are copied as they are; the
                                             // formula itself is never evaluated again.
-                                            string value = cellTmp.StringCellValue;
-                                            dRowCorrente[j] = value;
+                                            dRowCorrente[j] = cellTmp.StringCellValue;
                                             break;
                                     }
                                 }

@@ -63,13 +63,12 @@ namespace Mapper
                                             //adesso ciclo sui bottoni della struttura per trovare il
                                             //bottone aggiungi dell'elemento del textbox corrente
                                             //il bottone si riconosce dal nome che contiene nrighepresenza
-                                            Control.ControlCollection cControls = tbPage.Controls;
                                                 // The wanted button has the same name as an add
                                                 // button but with its last character replaced by the
                                                 // current counter, so the n-th extra row is created
                                                 // by the button ending in n. Example: with nIndice 0
                                                 // a button ending in "0" matches.
-                                                foreach (Control ctrl in cControls)
+                                                foreach (Control ctrl in tbPage.Controls)
                                                 {
                                                     if (ctrl is Button)
                                                     {

@@ -82,7 +82,6 @@ namespace Mapper
                 _Registratore.Write("\t\t aggiungo il txt " + txt.Name + " al tab " + tabParametri.Name.ToString());
 
                 Label lbl = new Label();
-                lbl = new Label();
                 lbl.Name = "lblNumeroRigheIntestazione";
                 lbl.TextAlign = ContentAlignment.BottomLeft;
                 lbl.Text = "Numero righe intestazione";

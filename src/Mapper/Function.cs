@@ -1123,7 +1123,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
 
                 // APPLICHIAMO LO STILE AL FOGLIO EXCEL REGOLE
                 IFont font = wb.CreateFont();
-                font.FontHeightInPoints = (short)11;
+                font.FontHeightInPoints = 11;
                 font.FontName = "Arial";
 
                 ICellStyle orangeStyle = wb.CreateCellStyle();
@@ -1305,7 +1305,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
 
                 // APPLICHIAMO LO STILE AL FOGLIO EXCEL REGOLE
                 IFont font = wb.CreateFont();
-                font.FontHeightInPoints = (short)11;
+                font.FontHeightInPoints = 11;
                 font.FontName = "Arial";
 
                 ICellStyle orangeStyle = wb.CreateCellStyle();
@@ -1429,7 +1429,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
 
                 // APPLICHIAMO LO STILE AL FOGLIO EXCEL REGOLE
                 IFont font = wb.CreateFont();
-                font.FontHeightInPoints = (short)11;
+                font.FontHeightInPoints = 11;
                 font.FontName = "Arial";
 
                 ICellStyle orangeStyle = wb.CreateCellStyle();
@@ -1540,7 +1540,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                 ICellStyle headerStyle = wb.CreateCellStyle();
                 IFont headerFont = wb.CreateFont();
                 headerFont.Color = IndexedColors.Red.Index;
-                headerFont.FontHeightInPoints = (short)13;
+                headerFont.FontHeightInPoints = 13;
                 headerFont.FontName = "Arial";
                 headerStyle.SetFont(headerFont);
                 headerStyle.Alignment = HorizontalAlignment.Center;
@@ -1616,7 +1616,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                 ICellStyle headerStyle = wb.CreateCellStyle();
                 IFont headerFont = wb.CreateFont();
                 headerFont.Color = IndexedColors.Red.Index;
-                headerFont.FontHeightInPoints = (short)13;
+                headerFont.FontHeightInPoints = 13;
                 headerFont.FontName = "Arial";
                 headerStyle.SetFont(headerFont);
                 headerStyle.Alignment = HorizontalAlignment.Center;
@@ -1668,7 +1668,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                 ICellStyle headerStyle = wb.CreateCellStyle();
                 IFont headerFont = wb.CreateFont();
                 headerFont.Color = IndexedColors.Red.Index;
-                headerFont.FontHeightInPoints = (short)13;
+                headerFont.FontHeightInPoints = 13;
                 headerFont.FontName = "Arial";
                 headerStyle.SetFont(headerFont);
                 headerStyle.Alignment = HorizontalAlignment.Center;
@@ -1819,8 +1819,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                     }
                     else if (cell.CellType == CellType.String)
                     {
-                        string strValue = cell.ToString();
-                        dr[j] = strValue;
+                        dr[j] = cell.ToString();
                     }
                     else if (cell.CellType == CellType.Formula)
                     {
@@ -1847,8 +1846,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                         }
                         else if (cell.CachedFormulaResultType == CellType.String)
                         {
-                            string strValue = cell.StringCellValue;
-                            dr[j] = strValue;
+                            dr[j] = cell.StringCellValue;
                         }
                     }
                     else if (cell.CellType == CellType.Blank)
@@ -2251,14 +2249,14 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                 for (int i = 0; i < wb.NumberOfSheets; i++)
                 {
                     DataRow dr = dt.NewRow();
-                    if (wb.GetSheetName(i).ToString().ToLower().CompareTo("rules") != 0 &&
-                        wb.GetSheetName(i).ToString().ToLower().CompareTo("fieldrules") != 0)
+                    if (wb.GetSheetName(i).ToLower().CompareTo("rules") != 0 &&
+                        wb.GetSheetName(i).ToLower().CompareTo("fieldrules") != 0)
                     {
                         ISheet sheet = wb.GetSheet(wb.GetSheetName(i));
                         int nPhysicalRow = sheet.PhysicalNumberOfRows;
                         if (nPhysicalRow > 0)
                         {
-                            dr[0] = wb.GetSheetName(i).ToString();
+                            dr[0] = wb.GetSheetName(i);
                             dt.Rows.Add(dr);
                         }
                     }
@@ -2710,7 +2708,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                     FrmMain._bInversioneSegnoDareAvere = false;
 
                 // Position 3 is the sheet name from the parameter row.
-                FrmMain._sNomeFoglioDatiBilancio = dt.Rows[0].ItemArray[3].ToString();
+                FrmMain._sNomeFoglioDatiBilancio = dt.Rows[0].ItemArray[COL_NOME_FOGLIO_ECONTI].ToString();
 
                 return dt;
             }
@@ -2781,7 +2779,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                 else
                     FrmMain._nNumeroRigheIntestazione = 1;
 
-                FrmMain._sNomeFoglioDatiModello770 = dt.Rows[0].ItemArray[3].ToString();
+                FrmMain._sNomeFoglioDatiModello770 = dt.Rows[0].ItemArray[COL_NOME_FOGLIO_ECONTI].ToString();
 
                 return dt;
             }
@@ -2816,7 +2814,7 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
 
                 // APPLICHIAMO LO STILE AL FOGLIO EXCEL REGOLE
                 IFont font = wb.CreateFont();
-                font.FontHeightInPoints = (short)11;
+                font.FontHeightInPoints = 11;
                 font.FontName = "Arial";
 
                 ICellStyle orangeStyle = wb.CreateCellStyle();

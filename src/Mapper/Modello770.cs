@@ -170,8 +170,7 @@ namespace Mapper
 
                                             break;
                                         case CellType.String:
-                                            string s = cell.StringCellValue;
-                                            dRow[jNum] = s;
+                                            dRow[jNum] = cell.StringCellValue;
                                             break;
                                         // Cached boolean and error results are skipped, so the
                                         // cell stays empty (DBNull) in the table.
@@ -345,8 +344,7 @@ namespace Mapper
 
                                             break;
                                         case CellType.String:
-                                            string s = cell.StringCellValue;
-                                            dRow[jNum] = s;
+                                            dRow[jNum] = cell.StringCellValue;
                                             break;
                                         default:
                                             break;
@@ -396,7 +394,7 @@ namespace Mapper
                 ScriviRigaTitoliModello770(wb, sheet);
                 // New fonts and styles are added to the workbook on each call.
                 fontOra = wb.CreateFont();
-                fontOra.FontHeightInPoints = (short)11;
+                fontOra.FontHeightInPoints = 11;
                 fontOra.FontName = "Arial";
                 styleOra = wb.CreateCellStyle();
                 styleOra.FillForegroundColor = IndexedColors.LightOrange.Index;
@@ -574,7 +572,7 @@ namespace Mapper
                 var CellStyle = wb.CreateCellStyle();
                 var font = wb.CreateFont();
                 font.Color = IndexedColors.Red.Index;
-                font.FontHeightInPoints = (short)13;
+                font.FontHeightInPoints = 13;
                 font.FontName = "Arial";
                 CellStyle.SetFont(font);
                 CellStyle.Alignment = HorizontalAlignment.Center;
