@@ -57,7 +57,7 @@ namespace Mapper
                                         // with "btnPartitaIva". A TextBox name shorter than three
                                         // characters throws here.
                                         string nomeBottone = "btn" + ((TextBox)control).Name.Substring(3);
-                                        //Cerco il bottone associato alla textbox e cambio il colore sfondo per dare un feedback che il campo è mappato
+                                        //Cerco il bottone associato alla textbox e imposto l'immagine per dare un feedback che il campo è mappato
                                         if (tabPage.Controls.ContainsKey(nomeBottone))
                                         {
                                             Button buttonRif = (Button)tabPage.Controls[nomeBottone];
@@ -148,7 +148,7 @@ namespace Mapper
                                         // replaced with "btn" to find its paired button, for
                                         // example "txtAttivo" becomes "btnAttivo".
                                         string nomeBottone = "btn" + ((TextBox)control).Name.Substring(3);
-                                        //Cerco il bottone associato alla textbox e cambio il colore sfondo per dare un feedback che il campo è mappato
+                                        //Cerco il bottone associato alla textbox e imposto l'immagine per dare un feedback che il campo è mappato
                                         if (tabPage.Controls.ContainsKey(nomeBottone))
                                         {
                                             Button buttonRif = (Button)tabPage.Controls[nomeBottone];
@@ -200,7 +200,7 @@ namespace Mapper
 
         /// <summary>
         /// Intercetta l'evento di paint dei tabPage:
-        /// aggiorna il bordo dei controlli branchpage (Textbox) con il giusto colore in base al tipo di campo:
+        /// aggiorna il bordo dei controlli tabpage (Textbox) con il giusto colore in base al tipo di campo:
         /// rosso per i campi obbligatori
         /// blu per i campi alternativi
         /// nessuno aggiornamento dei bordi per i campi facoltativi

@@ -62,7 +62,7 @@ namespace Mapper
                                             {
                                             //adesso ciclo sui bottoni della struttura per trovare il
                                             //bottone aggiungi dell'elemento del textbox corrente
-                                            //il bottone si riconosce dal nome che contiene nrighepresenza
+                                            //il bottone si riconosce dal nome che inizia con btnaggiungi
                                                 // The wanted button has the same name as an add
                                                 // button but with its last character replaced by the
                                                 // current counter, so the n-th extra row is created
@@ -183,7 +183,6 @@ namespace Mapper
                         // Checkbox tags are matched as whole strings, not split on '|'; the values
                         // come from form fields set elsewhere.
                         string strTag = ((CheckBox)ctrl).Tag.ToString();
-                        //splitto il tag in modo di avere solo il campo del tracciato
                         if (strTag.ToLower().CompareTo("presenza intestazione") == 0)
                         {
                             ((CheckBox)ctrl).Checked = _bPrimaRigaIntestazioni;
@@ -608,7 +607,7 @@ namespace Mapper
                                 }
                                 else if (strTag.ToLower().CompareTo("selezione primo ultimo rigo") == 0)
                                 {
-                                    // COL_PRIMO_ULTIMO is also the column index holding the
+                                    // COL_PRIMO_ULTIMO is the Rules column holding the
                                     // first/last row choice.
                                     if (_bFoglioRulesVer2_0)
                                     {

@@ -27,7 +27,7 @@ namespace Mapper
                     dataGridViewExcel.DataSource = dataSetExcel.Tables[((System.Windows.Forms.ComboBox)sender).Text];
                     // Each sheet is read from the workbook only the first time it is chosen, then
                     // the table already in dataSetExcel is reused. This relies on the new table
-                    // being named after the sheet, otherwise the lookup on line 41 stays null.
+                    // being named after the sheet, otherwise the lookup just below stays null.
                     if (dataGridViewExcel.DataSource == null)
                     {
                         DataTable dt = new System.Data.DataTable();

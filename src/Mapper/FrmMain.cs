@@ -50,8 +50,8 @@ namespace Mapper
         /// <summary>
         /// Loads the spreadsheet and the target structure according to _sContenutoFile (FATTURE,
         /// ECONTI, RAGGIVA, BILANCIO, MODELLO770) and _sTipoOperazione ("M", "N" or "V"). Any
-        /// exception is only written to the log, so the form can open with an empty grid and no
-        /// error shown to the user.
+        /// exception is written to the log and shown as "Errore nella lettura del file", then the
+        /// program exits.
         /// </summary>
         private void FrmMain_Load(object sender, EventArgs e)
         {
@@ -700,8 +700,8 @@ namespace Mapper
 
                             valueFromMouseDown = dataGridViewExcel.Rows[i].Cells[info.ColumnIndex].Value;
                             i++;
-                            // Example with _nNumeroRigheIntestazione = 3 and the label at row 0:
-                            // the scan starts at row 1 and stops at the first non-blank row with
+                            // Example with _nNumeroRigheIntestazione = 3 and the label at row 1:
+                            // the scan starts at row 2 and stops at the first non-blank row with
                             // index 3 or more.
                             while (dataGridViewExcel.Rows[i].Cells[info.ColumnIndex].Value.ToString().Equals("") || i < _nNumeroRigheIntestazione)
                             {

@@ -1928,8 +1928,8 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
 
         /// <summary>
         /// Loads the first 35 rows of a bank statement, using the widest of those rows as the
-        /// column count. It also takes as the heading-row count the last row (up to 35) in which a
-        /// date cell or date-like text is found.
+        /// column count. It also takes as the heading-row count the first row after row 0 (up to 34) in
+        /// which a date cell or date-like text is found.
         /// </summary>
         public static DataTable LeggiFoglioExcelEstrattoConto(string sPathFileExcel, string sNomeFoglio, IWorkbook wb, string sTipoOperazione)
         {

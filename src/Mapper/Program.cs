@@ -4,7 +4,7 @@ using System.Windows.Forms;
 namespace Mapper
 {
     /// <summary>
-    /// Command line: excel path, tag file path, N (new) or M (modify), and optionally the file
+    /// Command line: excel path, tag file path, N (new), M (modify) or V (view), and optionally the file
     /// content kind, which defaults to "fattura". Returns -1 on bad arguments or missing files, 0
     /// after the form closes.
     /// </summary>

@@ -95,7 +95,7 @@ namespace Mapper.Tests
         }
 
         [Fact]
-        public void RegolaToltaDalDecimoCampoNeSpegneIlBottone()
+        public void RegolaToltaDallUndicesimoCampoNeSpegneIlBottone()
         {
             // Eight more fields on row 3 give the eleventh field, index 10, the name "310".
             File.AppendAllLines(Path.Combine(_sCartella, "struttura_bilancio.txt"), Enumerable.Range(2, 8).Select(k => (k + 3) + ";BI;1;;;Bilancio.Campo" + k + ";;Bilancio;Campo " + k + ";testo;1-300" + k + ";;;Campo " + k));
