@@ -655,11 +655,11 @@ namespace Mapper
                     }
                 }
 
-                //Titoli
-                NPOI.SS.UserModel.ICellStyle userDisabled = wb.CreateCellStyle();
-                userDisabled.FillForegroundColor = NPOI.SS.UserModel.IndexedColors.SkyBlue.Index;
-                userDisabled.FillPattern = NPOI.SS.UserModel.FillPattern.SolidForeground;
-                userDisabled.SetFont(font);
+                //aree editabili
+                NPOI.SS.UserModel.ICellStyle styleEditable = wb.CreateCellStyle();
+                styleEditable.FillForegroundColor = NPOI.SS.UserModel.IndexedColors.SkyBlue.Index;
+                styleEditable.FillPattern = NPOI.SS.UserModel.FillPattern.SolidForeground;
+                styleEditable.SetFont(font);
 
                 // Row 1 is the settings row from PreparaDatiDaSalvareBilancio. Columns 4 to 7
                 // (header flag, header row count, split, sign inversion) are recoloured sky blue.
@@ -669,7 +669,7 @@ namespace Mapper
                 for (int col = 4; col < 8; ++col)
                 {
                     NPOI.SS.UserModel.ICell oCell = rowH.GetCell(col);
-                    oCell.CellStyle = userDisabled;
+                    oCell.CellStyle = styleEditable;
                 }
 
                 rowH = userSheet.GetRow(0);

@@ -525,27 +525,27 @@ namespace Mapper
                         btnEliminaNuovo.Visible = false;
                         btnEliminaNuovo.Click += new EventHandler(btnCampoStruttura_Click);
 
-                        Button btnFunzioniExcelNuovo = new Button();
-                        btnFunzioniExcelNuovo.Name = "btnregola" + sRiga + i.ToString();
-                        btnFunzioniExcelNuovo.FlatAppearance.BorderSize = 0;
-                        btnFunzioniExcelNuovo.FlatStyle = FlatStyle.Flat;
-                        btnFunzioniExcelNuovo.ImageList = imgList;
-                        btnFunzioniExcelNuovo.Image = imgList.Images[1];
+                        Button btnRegolaNuovo = new Button();
+                        btnRegolaNuovo.Name = "btnregola" + sRiga + i.ToString();
+                        btnRegolaNuovo.FlatAppearance.BorderSize = 0;
+                        btnRegolaNuovo.FlatStyle = FlatStyle.Flat;
+                        btnRegolaNuovo.ImageList = imgList;
+                        btnRegolaNuovo.Image = imgList.Images[1];
                         // The rule button starts hidden with state "assente";
                         // AggiornaStatoBottoniRegole makes it visible when a matching rule exists.
-                        btnFunzioniExcelNuovo.Location = new Point(nLungCtrl + 30 + (iColonna * nColonna), 40 + ((iRiga + nRigheSalt) * 55));
-                        btnFunzioniExcelNuovo.Size = new System.Drawing.Size(17, 20);
-                        statusTip.SetToolTip(btnFunzioniExcelNuovo, "Regola");
+                        btnRegolaNuovo.Location = new Point(nLungCtrl + 30 + (iColonna * nColonna), 40 + ((iRiga + nRigheSalt) * 55));
+                        btnRegolaNuovo.Size = new System.Drawing.Size(17, 20);
+                        statusTip.SetToolTip(btnRegolaNuovo, "Regola");
 		                // The Tag begins with the SheetName so it matches index 1 of the text box
 		                // Tag.
-		                btnFunzioniExcelNuovo.Tag = drStruttura[i].ItemArray[0].ToString();
-		                btnFunzioniExcelNuovo.Tag = btnFunzioniExcelNuovo.Tag + "|assente";
+		                btnRegolaNuovo.Tag = drStruttura[i].ItemArray[0].ToString();
+		                btnRegolaNuovo.Tag = btnRegolaNuovo.Tag + "|assente";
 
-                        btnFunzioniExcelNuovo.UseVisualStyleBackColor = true;
-                        btnFunzioniExcelNuovo.BackColor = SystemColors.Control;
-                        btnFunzioniExcelNuovo.Visible = false;
-                        btnFunzioniExcelNuovo.Click += new EventHandler(btnRegola_Click);
-                        btnFunzioniExcelNuovo.MouseDown += new MouseEventHandler(btnRegola_MouseDown);
+                        btnRegolaNuovo.UseVisualStyleBackColor = true;
+                        btnRegolaNuovo.BackColor = SystemColors.Control;
+                        btnRegolaNuovo.Visible = false;
+                        btnRegolaNuovo.Click += new EventHandler(btnRegola_Click);
+                        btnRegolaNuovo.MouseDown += new MouseEventHandler(btnRegola_MouseDown);
 
                         // inserisce il bottone per l'aggiunta dinamica di un rigo ciclico
                         // la prima colonna è quella "come progressivo per il rigo ciclico"
@@ -582,8 +582,8 @@ namespace Mapper
                         _Registratore.Write("\t\t tag " + txtCampoNuovo.Tag.ToString());
                         TabCorrente.Controls.Add(btnEliminaNuovo);
                         _Registratore.Write("\t aggiungo il bottone " + btnEliminaNuovo.Name.ToString());
-                        TabCorrente.Controls.Add(btnFunzioniExcelNuovo);
-                        _Registratore.Write("\t aggiungo il bottone " + btnFunzioniExcelNuovo.Name.ToString() + " con TAG " + btnFunzioniExcelNuovo.Tag.ToString());
+                        TabCorrente.Controls.Add(btnRegolaNuovo);
+                        _Registratore.Write("\t aggiungo il bottone " + btnRegolaNuovo.Name.ToString() + " con TAG " + btnRegolaNuovo.Tag.ToString());
                         TabCorrente.ResumeLayout();
                     }
                 }

@@ -1191,19 +1191,19 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                 }
 
                 // STILE DELLE CELLE PARAMETRI SULLA PRIMA RIGA DATI
-                ICellStyle headerLastRowStyle = wb.CreateCellStyle();
-                headerLastRowStyle.FillForegroundColor = IndexedColors.SkyBlue.Index;
-                headerLastRowStyle.FillPattern = FillPattern.SolidForeground;
-                headerLastRowStyle.SetFont(font);
+                ICellStyle parametriStyle = wb.CreateCellStyle();
+                parametriStyle.FillForegroundColor = IndexedColors.SkyBlue.Index;
+                parametriStyle.FillPattern = FillPattern.SolidForeground;
+                parametriStyle.SetFont(font);
 
                 // Row 1 is the parameter row (the first row of dt). Columns 6 to 12 are its
                 // parameter cells, and they exist because every column of a written row gets a
                 // cell.
-                IRow rowLast = sheet.GetRow(1);
+                IRow rowParametri = sheet.GetRow(1);
                 for (int i = 6; i < 13; i++)
                 {
-                    ICell lastcell = rowLast.GetCell(i);
-                    lastcell.CellStyle = headerLastRowStyle;
+                    ICell cellParametro = rowParametri.GetCell(i);
+                    cellParametro.CellStyle = parametriStyle;
                 }
 
                 IRow header = sheet.GetRow(0);
@@ -1364,18 +1364,18 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                 }
 
                 // STILE DELLE CELLE PARAMETRI SULLA PRIMA RIGA DATI
-                ICellStyle headerLastRowStyle = wb.CreateCellStyle();
-                headerLastRowStyle.FillForegroundColor = IndexedColors.SkyBlue.Index;
-                headerLastRowStyle.FillPattern = FillPattern.SolidForeground;
-                headerLastRowStyle.SetFont(font);
+                ICellStyle parametriStyle = wb.CreateCellStyle();
+                parametriStyle.FillForegroundColor = IndexedColors.SkyBlue.Index;
+                parametriStyle.FillPattern = FillPattern.SolidForeground;
+                parametriStyle.SetFont(font);
 
-                IRow rowLast = sheet.GetRow(1);
+                IRow rowParametri = sheet.GetRow(1);
                 // For bank statements the parameter cells of row 1 are columns 4 and 5: header
                 // presence and heading-row count.
                 for (int i = 4; i < 6; i++)
                 {
-                    ICell lastcell = rowLast.GetCell(i);
-                    lastcell.CellStyle = headerLastRowStyle;
+                    ICell cellParametro = rowParametri.GetCell(i);
+                    cellParametro.CellStyle = parametriStyle;
                 }                
 
                 IRow header = sheet.GetRow(0);
@@ -1488,16 +1488,16 @@ public static int ControlloCampiObbligatoriEstrattiConto(DataTable dt)
                 }
 
                 // STILE DELLE CELLE PARAMETRI SULLA PRIMA RIGA DATI
-                ICellStyle headerLastRowStyle = wb.CreateCellStyle();
-                headerLastRowStyle.FillForegroundColor = IndexedColors.SkyBlue.Index;
-                headerLastRowStyle.FillPattern = FillPattern.SolidForeground;
-                headerLastRowStyle.SetFont(font);
+                ICellStyle parametriStyle = wb.CreateCellStyle();
+                parametriStyle.FillForegroundColor = IndexedColors.SkyBlue.Index;
+                parametriStyle.FillPattern = FillPattern.SolidForeground;
+                parametriStyle.SetFont(font);
 
-                IRow rowLast = sheet.GetRow(1);
+                IRow rowParametri = sheet.GetRow(1);
                 for (int i = 4; i < 6; i++)
                 {
-                    ICell lastcell = rowLast.GetCell(i);
-                    lastcell.CellStyle = headerLastRowStyle;
+                    ICell cellParametro = rowParametri.GetCell(i);
+                    cellParametro.CellStyle = parametriStyle;
                 }
 
                 IRow header = sheet.GetRow(0);
