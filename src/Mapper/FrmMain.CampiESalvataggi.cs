@@ -297,7 +297,10 @@ namespace Mapper
 				else if ((sNome.Equals("btnescieconto")) || (sNome.Equals("btnesciraggiva")) || (sNome.Equals("btnescibilancio")))
 				{
 					// A forced save writes without asking, even if nothing was marked as modified.
-					if (_bForzaSalvataggio)
+					// In view mode "V" nothing is saved, as the hidden Save buttons say.
+					if (_sTipoOperazione.ToUpper().CompareTo("V") == 0)
+						_Registratore.Write("Visualizzazione: non salvo");
+					else if (_bForzaSalvataggio)
 					{
 						toolStripBtnSalva_Click(sender, e);
 						_Registratore.Write("Salvo configurazione per modifica regole campi");

@@ -383,8 +383,10 @@ namespace Mapper
         {
             // When a save is forced, it runs without asking. Otherwise the user is asked only if
             // something changed. In both cases the application exits afterwards, whatever the save
-            // outcome.
-            if (_bForzaSalvataggio)
+            // outcome. In view mode "V" nothing is saved, as the hidden Save buttons say.
+            if (_sTipoOperazione.ToUpper().CompareTo("V") == 0)
+                _Registratore.Write("Visualizzazione: non salvo");
+            else if (_bForzaSalvataggio)
             {
                 this.toolStripBtnSalva_Click(sender, e);
                 _Registratore.Write("Salvo configurazione per modifica regole campi");

@@ -331,7 +331,8 @@ namespace Mapper
 
         private void tmpDataGrid_CellMouseDown(object sender, System.Windows.Forms.DataGridViewCellMouseEventArgs e)
         {
-            if (e.ColumnIndex != -1 && e.RowIndex != -1)
+            // In view mode "V" no mapping can be deleted, so no menu is offered.
+            if (e.ColumnIndex != -1 && e.RowIndex != -1 && _sTipoOperazione.ToUpper().CompareTo("V") != 0)
             {
                 if (e.Button == System.Windows.Forms.MouseButtons.Right)
                 {

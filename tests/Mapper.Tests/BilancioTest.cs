@@ -90,7 +90,12 @@ namespace Mapper.Tests
                 Assert.Equal("C", Campo(frm, "32").Text);
                 Aiuto.VerificaSolaLettura(frm);
                 Assert.False(Aiuto.Ctrl<Button>(Aiuto.Mostra(frm, "Bilancio"), "btnsalvabilancio").Visible);
-                frm.Dispose();
+                // A rule saved in the dialog in view mode is not written: leaving neither asks nor saves.
+                byte[] letto = File.ReadAllBytes(Excel);
+                Aiuto.Chiama(frm, "btnRegola_Click", Aiuto.Ctrl<Button>(Aiuto.Tab(frm, "Bilancio"), "btnregola32"), EventArgs.Empty);
+                Aiuto.Chiama(frm, "toolStripBtnEsci_Click", null, EventArgs.Empty);
+                Assert.Equal(2, dialoghi.Messaggi.Count);
+                Assert.Equal(letto, File.ReadAllBytes(Excel));
             }
         }
 

@@ -73,6 +73,12 @@ namespace Mapper.Tests
                     Assert.Equal("Compensi", Aiuto.Ctrl<ComboBox>(Aiuto.Tab(frm, "Parametri"), "cmbSelFoglioModello770").Text);
                     Assert.Equal(sOperazione == "m", Aiuto.Griglia(frm).Enabled);
                     Assert.Equal(sOperazione == "m", Aiuto.Campo<ToolStripButton>(frm, "toolStripBtnSalva").Visible);
+                    if (sOperazione == "v")
+                    {
+                        // View mode offers no "Elimina Mappatura" menu, so nothing can be deleted and saved.
+                        Aiuto.Chiama(frm, "tmpDataGrid_CellMouseDown", sy, new DataGridViewCellMouseEventArgs(9, 1, 2, 2, new MouseEventArgs(MouseButtons.Right, 1, 2, 2, 0)));
+                        Assert.Null(sy.Rows[1].ContextMenuStrip);
+                    }
                     frm.Dispose();
                 }
 
