@@ -76,12 +76,12 @@ namespace Mapper
 				_Registratore.Write("btnRegola_Click ENTRO controllo " + sNome + " contenitore " + contenitore);
 
 				FrmRegola frmGestisciRegola = new FrmRegola();
-				// When more than one sheet is loaded, the customer and supplier panels take their
-				// column names from the second table. Every other panel uses the first table.
-				if ((_dtSheetName.Rows.Count > 1) && (contenitore.Name.ToLower().Equals("dati clienti") || contenitore.Name.ToLower().Equals("dati fornitori")))
+				// The customer and supplier panels take their column names from the sheet chosen
+				// on the panel, named in its Tag after the '|'. Every other panel uses the first table.
+				if (contenitore.Name.ToLower().Equals("dati clienti") || contenitore.Name.ToLower().Equals("dati fornitori"))
 				{
 					_Registratore.Write("\t assegno tabella CLIENTI al _dtNomeColonne");
-					frmGestisciRegola._dtNomeColonne = dataSetExcel.Tables[1];
+					frmGestisciRegola._dtNomeColonne = dataSetExcel.Tables[contenitore.Tag.ToString().Split('|')[1]];
 				}
 				else
 				{

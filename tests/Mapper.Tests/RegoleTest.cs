@@ -48,6 +48,8 @@ namespace Mapper.Tests
                 Aiuto.Chiama(frm, "btnRegola_Click", btnRegola, EventArgs.Empty);
                 Assert.Equal("FatturaElettronica.FatturaElettronicaBody.DatiBeniServizi.DettaglioLinee.PrezzoTotale|presente", btnRegola.Tag);
                 Assert.True(FrmMain._bForzaSalvataggio);
+                // The supplier panel's rule lists the sheet chosen on that panel, here the invoice sheet.
+                Aiuto.Chiama(frm, "btnRegola_Click", Aiuto.Ctrl<Button>(Aiuto.Mostra(frm, "Dati Fornitori"), "btnregola10"), EventArgs.Empty);
 
                 Aiuto.Chiama(frm, "toolStripBtnEsci_Click", null, EventArgs.Empty);
                 Assert.Equal(new[] { "Salvataggio terminato." }, dialoghi.Messaggi);
@@ -56,6 +58,8 @@ namespace Mapper.Tests
                 Assert.Equal(new[] { "Imponibile", "FatturaElettronica.FatturaElettronicaBody.DatiBeniServizi.DettaglioLinee.PrezzoTotale", "Aliquota IVA", "6", ">", "10", "", "", "" }, regole[1]);
 
                 frm = Aiuto.Apri(sExcel, sStruttura, "m", "fattura");
+                Aiuto.Chiama(frm, "btnRegola_Click", Aiuto.Ctrl<Button>(Aiuto.Mostra(frm, "Dati Fornitori"), "btnregola10"), EventArgs.Empty);
+                Assert.Equal(new[] { "Partita IVA fornitore", "Aliquota IVA", ">", "10" }, letta);
                 btnRegola = Aiuto.Ctrl<Button>(Aiuto.Mostra(frm, "Corpo"), "btnregola11");
                 Assert.True(btnRegola.Visible);
                 Assert.EndsWith("|presente", btnRegola.Tag.ToString());
