@@ -178,6 +178,9 @@ namespace Mapper {
                     fogliDiversi = true;
                     nomeFoglioClientiFornitori = row["NomeFoglioClientiFornitori"].ToString();
                     nomeFoglioFatture = row["NomeFoglioFatture"].ToString();
+                    // The association and identification rows below are looked up in the invoice
+                    // sheet, whichever sheet the grid shows now.
+                    dataGridViewExcel.DataSource = dataSetExcel.Tables[nomeFoglioFatture];
                     // Recupero il controllo pagina del tab
                     TabPage pageDatiFattura = tabCtrlStruttura.TabPages[2];
                     _Registratore.Write("\t esamino il tab " + pageDatiFattura.Name.ToString());

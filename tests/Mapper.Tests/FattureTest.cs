@@ -106,7 +106,7 @@ namespace Mapper.Tests
         [Fact]
         public void CampiTrascinatiControllatiEliminatiERigheAggiunte()
         {
-            using (Dialoghi dialoghi = new Dialoghi())
+            using (Dialoghi dialoghi = new Dialoghi(m => DialogResult.Yes))
             {
                 FrmMain frm = Apri("n");
                 Aiuto.Trascina(frm, 3, Campo(frm, "Testata", 1));
@@ -127,11 +127,17 @@ namespace Mapper.Tests
                 Assert.Equal("Imponibile", Aiuto.Ctrl<TextBox>(corpo, "txtcampostruttura21").Text);
                 Assert.True(Aiuto.Ctrl<Button>(corpo, "btnAggiungiRiga1").Visible);
 
+                TabPage parametri = Aiuto.Tab(frm, "Parametri");
+                Aiuto.Ctrl<CheckBox>(parametri, "chkFattureMultirigo").Checked = true;
+                Aiuto.Trascina(frm, 0, Aiuto.Ctrl<TextBox>(parametri, "txtcampoidentificazionefattura0"));
                 Aiuto.Ctrl<ComboBox>(Aiuto.Tab(frm, "Dati Fornitori"), "cmbSelFoglioClienti").Text = "Fornitori";
                 Assert.Equal("Fornitori", ((System.Data.DataTable)Aiuto.Griglia(frm).DataSource).TableName);
                 Assert.NotNull(Aiuto.Tab(frm, "Associazione Fornitori"));
+                // Saved with the suppliers in the grid, the invoice identification is still found in the invoice sheet.
+                Aiuto.Chiama(frm, "toolStripBtnSalva_Click", null, EventArgs.Empty);
+                Assert.Equal(new[] { "Numero", "campoidentificazionefattura0|0" }, Aiuto.Leggi(Excel, "Rules").Single(r => r[0] == "-2").Skip(1).Take(2));
 
-                Aiuto.Ctrl<ComboBox>(Aiuto.Tab(frm, "Parametri"), "cmbTipoFattura").SelectedIndex = 1;
+                Aiuto.Ctrl<ComboBox>(parametri, "cmbTipoFattura").SelectedIndex = 1;
                 Assert.NotNull(Aiuto.Tab(frm, "Dati Clienti"));
                 Assert.Null(Aiuto.Tab(frm, "Dati Fornitori"));
                 frm.Dispose();
