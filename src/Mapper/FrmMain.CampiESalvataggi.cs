@@ -787,7 +787,9 @@ namespace Mapper
 								break;
 							}
 						}
-						if (bEsistonoDatiConfigurati)
+						// A quadro already in the workbook is written again even with no mapping left,
+						// so deleting its last mapping is saved too.
+						if (bEsistonoDatiConfigurati || _wb.GetSheet(dt.TableName) != null)
 						{
 							_Registratore.Write("SalvaModello770 Trovato " + dt.TableName + " configurato.\tNome file " + _sPathFileExcel);
 							#region Elimina ed inserisce l'ultima versione del foglio (tabella) configurato

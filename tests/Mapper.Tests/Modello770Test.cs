@@ -91,15 +91,19 @@ namespace Mapper.Tests
                 Aiuto.Trascina(frm, 8, sy, 2);
                 Assert.Equal("I", sy[9, 2].Value);
                 foglio.Text = "Compensi";
-                Rectangle cella = sy.GetCellDisplayRectangle(9, 2, false);
-                Aiuto.Chiama(frm, "tmpDataGrid_CellMouseDown", sy, new DataGridViewCellMouseEventArgs(9, 2, 2, 2, new MouseEventArgs(MouseButtons.Right, 1, cella.X + 2, cella.Y + 2, 0)));
-                sy.Rows[2].ContextMenuStrip.Close();
-                Aiuto.Chiama(frm, "mnuEliminaMappatura_Click", null, EventArgs.Empty);
+                // Row 1 too: a quadro left with no mapping is written again, so the deletion is saved.
+                foreach (int nRiga in new[] { 2, 1 })
+                {
+                    Rectangle cella = sy.GetCellDisplayRectangle(9, nRiga, false);
+                    Aiuto.Chiama(frm, "tmpDataGrid_CellMouseDown", sy, new DataGridViewCellMouseEventArgs(9, nRiga, 2, 2, new MouseEventArgs(MouseButtons.Right, 1, cella.X + 2, cella.Y + 2, 0)));
+                    sy.Rows[nRiga].ContextMenuStrip.Close();
+                    Aiuto.Chiama(frm, "mnuEliminaMappatura_Click", null, EventArgs.Empty);
+                }
                 Assert.Equal("", sy[9, 2].Value);
                 Aiuto.Chiama(frm, "toolStripBtnEsci_Click", null, EventArgs.Empty);
                 Assert.Equal(new[] { "Vuoi salvare le modifiche ?", "Salvataggio terminato." }, dialoghi.Messaggi.Skip(2));
                 quadro = Aiuto.Leggi(Dati, "Quadro SY");
-                Assert.Equal(new[] { "A", "0" }, quadro[1].Skip(9).ToArray());
+                Assert.Equal(new[] { "", "" }, quadro[1].Skip(9).ToArray());
                 Assert.Equal(new[] { "", "" }, quadro[2].Skip(9).ToArray());
             }
         }
