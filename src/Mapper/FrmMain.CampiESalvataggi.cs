@@ -295,31 +295,7 @@ namespace Mapper
 				else if (sNome.Equals("btnsalvabilancio"))
 					toolStripBtnSalva_Click(sender, e);
 				else if ((sNome.Equals("btnescieconto")) || (sNome.Equals("btnesciraggiva")) || (sNome.Equals("btnescibilancio")))
-				{
-					// A forced save writes without asking, even if nothing was marked as modified.
-					// In view mode "V" nothing is saved, as the hidden Save buttons say.
-					if (_sTipoOperazione.ToUpper().CompareTo("V") == 0)
-						_Registratore.Write("Visualizzazione: non salvo");
-					else if (_bForzaSalvataggio)
-					{
-						toolStripBtnSalva_Click(sender, e);
-						_Registratore.Write("Salvo configurazione per modifica regole campi");
-					}
-					else
-					{
-						if (_bModificato)
-						{
-							DialogResult dlgResult = MessageBox.Show("Vuoi salvare le modifiche ?", "Mapper", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
-							if (dlgResult.Equals(DialogResult.Yes))
-							{
-								toolStripBtnSalva_Click(sender, e);
-								_Registratore.Write("Salvo configurazione");
-							}
-						}
-					}
-					_Registratore.Write("ESCO dal mapper");
-					Application.Exit();
-				}
+					toolStripBtnEsci_Click(sender, e);
 			}//try
 			catch (Exception ex)
 			{
